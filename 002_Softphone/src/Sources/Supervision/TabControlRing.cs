@@ -1,0 +1,6 @@
+namespace softphone.Sources.Supervision
+{
+    public class TabControlRing : TabControlWait
+    {
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace softphone
+{
+    public partial class Window1 : Window
+    {
+        public Window1()
+        {
+            InitializeComponent();
+        }
+    }
+}
