@@ -52,11 +52,17 @@ public class WindowMessage : ApplicationException
     public System.Net.HttpStatusCode Code;
     private readonly ExceptionType _exceptionType;
 
-    private readonly ILog _log = LogManager.GetLogger(typeof(WebServices));
+    private readonly ILog _log = LogManager.GetLogger(typeof(WindowMessage));
 
     public WindowMessage(ILog log)
     {
         _log = log;
+    }
+
+    public WindowMessage(string message, System.Net.HttpStatusCode code) : base(message)
+    {
+        Code = code;
+        _exceptionType = ExceptionType.HttpError;
     }
 
     public void Error(string message)
