@@ -5,14 +5,13 @@ using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using UIElementEdit;
+using softphone.UIElementEdit;
 using Softphone.Sources.UI.Elements;
 using CoreAudio;
 using WindowMessage = jalnorel.WindowMessage;
 using System.Windows.Media;
-using Contact;
 using System.Windows.Threading;
-using Softphone.Sources.Calls.ManagePanel;
+using static Softphone.Sources.Calls.ManagePanel;
 using System.Threading;
 
 namespace softphone

@@ -11,7 +11,7 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
-using UIElementEdit;
+using softphone.UIElementEdit;
 
 namespace softphone
 {
@@ -898,7 +898,7 @@ namespace softphone
             try
             {
                 SetErrorMessage("", false);
-                if(Tools.Inst.GetPopupMessage.Show("Confirmation", "Êtes-vous certain de vouloir effacer ce contact ", true) == MessageBoxResult.None)
+                if(Tools.Inst.GetPopupMessage.Show("Confirmation", "Êtes-vous certain de vouloir effacer ce contact ", true) == MessageBoxResult.Yes)
                 {
                     try
                     {

@@ -1,5 +1,6 @@
 using log4net;
-using jalnorel.WindowsApi;
+using MQTTnet;
+using static jalnorel.WindowsApi;
 using softphone.Sources.Supervision;
 using Softphone.Sources.UI.Elements;
 using System;
@@ -11,7 +12,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
-using UIElementEdit;
+using softphone.UIElementEdit;
 
 namespace softphone {
     public class EditButtonPopUp : PopUpGeneric2 {
@@ -396,7 +397,7 @@ namespace softphone {
                 if (oldbutton != null && !string.IsNullOrWhiteSpace(oldbutton.GetParams())) {
                     string sub = $"/{Tools.Inst.WindowsApi.Mqtt.WindowsApi.ServerJalnorel}/event/#lineid#".Replace("#lineid#", Tools.Inst.FormatButtonLineId(oldbutton.GetParams()));
                     Message.Debug($"(MqttJalnorel::Connect) UnSubscribing buttons topic [{sub}]");
-                    var sub_opts = new MQTTnet.Client.MqttClientUnsubscribeOptions() { TopicFilters = new List<string>() { sub } };
+                    var sub_opts = new MQTTnet.MqttClientUnsubscribeOptions() { TopicFilters = new List<string>() { sub } };
                     await Tools.Inst.WindowsApi.Mqtt.MqttClient.UnsubscribeAsync(sub_opts);
                 }
 

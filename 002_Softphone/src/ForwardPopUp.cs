@@ -9,7 +9,7 @@ using System.Windows.Input;
 using log4net;
 using jalnorel;
 
-using Softphone.Sources.Calls.ManagePanel;
+using static Softphone.Sources.Calls.ManagePanel;
 
 namespace softphone
 {

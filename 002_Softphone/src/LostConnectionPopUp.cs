@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using jalnorel.WebServices;
 using Softphone.Sources.UI.Elements;
-using softphone.Resources;
 using softphone.UIElementEdit;
 
 namespace softphone

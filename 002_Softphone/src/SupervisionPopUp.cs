@@ -7,7 +7,7 @@ using System.Windows.Controls;
 using System.Windows.Media.Effects;
 using Softphone.Sources.Calls;
 using Softphone.Sources.UI.Elements;
-using Softphone.Sources.Calls.ManagePanel;
+using static Softphone.Sources.Calls.ManagePanel;
 using softphone.Sources.Supervision;
 
 namespace softphone
@@ -241,7 +241,7 @@ namespace softphone
                 SetErrorMessage("", false);
                 new Thread(new ThreadStart(() => { Thread.CurrentThread.IsBackground = true;
 
-                    Tools.Inst.WindowsApi.RcSSTransfer(Tools.Inst.WindowsApi.Mqtt.LineId,Amsip.CurrentSipCall.CallId ,line_id);
+                    Tools.Inst.WindowsApi.RcSSTransfer(Tools.Inst.WindowsApi.Mqtt.LineId,ManagePanel.Amsip.CurrentSipCall.CallId ,line_id);
 
 
                 })).Start();
@@ -309,7 +309,7 @@ namespace softphone
             this.textblock_title.Text = Tools.Inst.GetStringDB(Tools.table.language, "supervision_management");
 
 
-            var call = Amsip.CurrentSipCall;
+            var call = ManagePanel.Amsip.CurrentSipCall;
             if(call != null)
             {
                 var lines = Tools.Inst.WindowsApi.GetAdministratedLinesUserInfo().ToList();

@@ -4,7 +4,7 @@ using jalnorel;
 using jalnorel.WebServices;
 using Newtonsoft.Json;
 using PhoneNumbers;
-using Softphone.Sources.Calls.ManagePanel;
+using static Softphone.Sources.Calls.ManagePanel;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -43,6 +43,8 @@ namespace softphone
         MMDeviceEnumerator deviceEnumerator = new MMDeviceEnumerator(Guid.NewGuid());
         public enum table { bookmark, image, style, language, user_param };
         public enum op    { add  , sub  , mult , div};
+        public enum style { add_contact_popup_textbox_font_size, add_contact_popup_button_height, add_contact_popup_button_width, add_contact_popup_button_font_size, add_contact_popup_font_size };
+        public enum languageCode { cancel, text_add_call, edit_buttons_name, edit_buttons_number };
         private static readonly WindowMessage Message = new WindowMessage(log4net.LogManager.GetLogger(typeof(Tools)));
         private static Tools instance = null;
         private static readonly object padlock = new object();

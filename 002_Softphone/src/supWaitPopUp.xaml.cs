@@ -1,10 +1,10 @@
 using log4net;
-using jalnorel.WindowsApi;
+using static jalnorel.WindowsApi;
 using jalnorel.WebServices;
 using jalnorel;
 using Softphone.Sources.UI.Elements;
 using softphone.Sources.Supervision;
-using Softphone.Sources.Calls.ManagePanel;
+using static Softphone.Sources.Calls.ManagePanel;
 using System;
 using System.Collections.Generic;
 using System.Linq;

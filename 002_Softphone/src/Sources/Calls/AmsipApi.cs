@@ -1,4 +1,3 @@
-using AmSipWPF;
 using log4net;
 using jalnorel;
 using System;
@@ -11,7 +10,6 @@ using System.Runtime.InteropServices;
 using System.Text;
 using System.Windows;
 using System.Windows.Forms;
-using static Softphone.IncomingCallRinger;
 using static Softphone.Sources.Calls.AmsipApi;
 
 namespace Softphone.Sources.Calls

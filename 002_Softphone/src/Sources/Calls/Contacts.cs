@@ -1,5 +1,5 @@
-using jalnorel.WindowsApi;
-using jalnorel.WindowsApi.CallInfo;
+using static jalnorel.WindowsApi;
+using static jalnorel.WindowsApi.CallInfo;
 using softphone;
 using Softphone.Sources.UI;
 using Softphone.Sources.UI.Elements;

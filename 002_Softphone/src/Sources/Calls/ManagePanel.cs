@@ -9,7 +9,7 @@ using System.Windows.Shapes;
 using System.Windows.Threading;
 using jalnorel;
 using jalnorel.WebServices;
-using jalnorel.WindowsApi;
+using static jalnorel.WindowsApi;
 using Softphone.Sources.Panel.Settings;
 using Softphone.Sources.UI;
 using Softphone.Sources.UI.Panel;

@@ -1,6 +1,7 @@
 using log4net;
 using jalnorel;
-using jalnorel.WindowsApi;
+using UIElementEdit = softphone.UIElementEdit;
+using static jalnorel.WindowsApi;
 using Softphone.Sources.UI.Elements;
 using softphone;
 using System;

@@ -1,5 +1,5 @@
 using jalnorel.WebServices;
-using Softphone.Sources.Calls.ManagePanel.Amsip;
+using static Softphone.Sources.Calls.ManagePanel;
 using Softphone.Sources.UI.Elements;
 using System;
 using System.Collections.Generic;
@@ -103,7 +103,7 @@ namespace softphone.Sources.Supervision
             ButtonImage bi = new ButtonImage("play", Tools.Inst.GetStringDB(Tools.table.language, "tool_tip_get"), Retrieve, msg, 30);
             ButtonImage bt = new ButtonImage("transfer", Tools.Inst.GetStringDB(Tools.table.language, "tool_tip_transfert"), Push, msg, 30);
 
-            if (SipCallCollection.Count == 0)
+            if (Amsip.SipCallCollection.Count == 0)
                 gp_btn_one = new GroupButtonImageOne(new List<ButtonImage>() { bi }, null, 0);
             else
                 gp_btn_one = new GroupButtonImage(new List<ButtonImage>() { bi, bt }, null, 7);
@@ -147,9 +147,9 @@ namespace softphone.Sources.Supervision
             {
                 System.Threading.Thread.CurrentThread.IsBackground = true;
 
-                Tools.Inst.WindowsApi.RcSSTransfer(Tools.Inst.WindowsApi.Mqtt.LineId, CurrentSipCall.CallId, lineId);
+                Tools.Inst.WindowsApi.RcSSTransfer(Tools.Inst.WindowsApi.Mqtt.LineId, Amsip.CurrentSipCall.CallId, lineId);
 
-                Tools.Inst.WindowsApi.RcTransfer(lineId, CurrentSipCall.CallId, park.callId);
+                Tools.Inst.WindowsApi.RcTransfer(lineId, Amsip.CurrentSipCall.CallId, park.callId);
 
             })).Start();
 
