@@ -157,7 +157,7 @@ namespace softphone
         {
             Message.Debug("(ActiveCall::on_click_answer) rcAnswer for lineId [" + Tools.Inst.LineInfo.full_line_id_select + "]");
             SipCall call = ManagePanel.Amsip.SipCallCollection.SingleOrDefault(s => s.RemoteCallerNumber == (string)tag);
-            if (call != null)
+            if (call != null || !MainWindow.ActiveCTI)
             {
                 if (MainWindow.ActiveCTI == true){
                     ManagePanel.CallPanel.ActiveCall.AnswerCall(call);
@@ -310,13 +310,8 @@ namespace softphone
         {
             try
             {
-                this.Message.Debug("(ActiveCall::on_click_hold) rcDivert for lineId [" + Tools.Inst.LineInfo.full_line_id_select + "] with call_id [" + (string)tag + "]");
+                this.Message.Debug("(ActiveCall::on_click_hold) rcDivert for lineId [" + Tools.Inst.LineInfo.full_line_id_select + "] with call_id [" + tag + "]");
                 divertPopUp.Show();
-                new Thread((ThreadStart)(() => {
-                    Thread.CurrentThread.IsBackground = true;
-                    Tools.Inst.WindowsApi.RcDivert(Tools.Inst.LineInfo.line_id_select, (string)tag);
-                }
-                )).Start();
             }
             catch (Exception ex)
             {
@@ -461,18 +456,20 @@ namespace softphone
                                     Contacts _contactCalls = this._activeCallList[active_call.callId];
                                     sip.MinutesApp = _contactCalls.ContactApp.Minutes;
                                     sip.MinutesNotif = _contactCalls.ContactNotif.Minutes;
-                                    if (Notification == null)
-                                    {
-                                        Notification = MainWindow.Notifier.ShowCustomCommandIncall(null);
-                                        ManagePanel.MenuLeft.SelectTab(MenuLeft.NameElement.dial);
-                                        MainWindow.Notifier.ClearMessages((IClearStrategy)new ClearByTag((object)"incall"));
-                                        MainWindow.Notifier.Notify<CustomCommandNotificationInCall>((Func<CustomCommandNotificationInCall>)(() => Notification));
-                                    }
+                                    _contactCalls.ContactApp.State = _contactCalls.ContactNotif.State = active_call.state;
+                                    ShowNotification();
                                     if (active_call.state != CallInfo.State.DISCONNECTED && sip.TimerClock != null && !sip.TimerClock.Enabled)
                                         sip.StartTimer(this.components);
                                     this._activeCallList[active_call.callId] = _contactCalls;
                                 }
                             }
+                        }
+                        else if (!MainWindow.ActiveCTI && active_call.state != CallInfo.State.DISCONNECTED)
+                        {
+                            string str_time = active_call.state == CallInfo.State.HOLDING ? Tools.Inst.GetStringDB(Tools.table.language, "title_hold") : Tools.Inst.GetTimeFormat(active_call.duration);
+                            this._activeCallList[active_call.callId] = new Contacts(new ContactApp(dict["identifier"], active_call.otherInfoNumber, dict["mail"], this.GenGpBtnImg(active_call), str_time), new ContactNotif(dict["identifier"], active_call.otherInfoNumber, dict["mail"], this.GenGpBtnImg(active_call), str_time));
+                            this._activeCallList[active_call.callId].ContactApp.State = this._activeCallList[active_call.callId].ContactNotif.State = active_call.state;
+                            ShowNotification();
                         }
                     }
                     catch (Exception ex)
@@ -491,6 +488,7 @@ namespace softphone
                             if (sip != null)
                             {
                                 this._activeCallList[active_call.callId] = new Contacts(new ContactApp(dict["identifier"], active_call.otherInfoNumber, dict["mail"], this.GenGpBtnImg(active_call), sip.AttenteDuration), new ContactNotif(dict["identifier"], active_call.otherInfoNumber, dict["mail"], this.GenGpBtnImg(active_call), sip.AttenteDuration));
+                                this._activeCallList[active_call.callId].ContactApp.State = this._activeCallList[active_call.callId].ContactNotif.State = active_call.state;
                             }
                         }
                     }
@@ -545,13 +543,29 @@ namespace softphone
             {
                 if (this.compose != null)
                     this.compose.SetInactiveButton();
+                MainWindow.Notifier.ClearMessages(new ClearByTag("incall"));
+                Notification = null;
                 Message.Debug("(ActiveCall::ManageList) no more call");
+            }
+        }
+
+        /// <summary>
+        /// Affiche la notification des appels en cours, une seule fois.
+        /// </summary>
+        private void ShowNotification()
+        {
+            if (Notification == null)
+            {
+                Notification = MainWindow.Notifier.ShowCustomCommandIncall(null);
+                ManagePanel.MenuLeft.SelectTab(MenuLeft.NameElement.dial);
+                MainWindow.Notifier.ClearMessages((IClearStrategy)new ClearByTag((object)"incall"));
+                MainWindow.Notifier.Notify<CustomCommandNotificationInCall>((Func<CustomCommandNotificationInCall>)(() => Notification));
             }
         }
 
         public void OnClickRetrieve(object tag)
         {
-            Message.Debug("(ActiveCall::OnClickRetrieve) my_line lineid [" + Tools.Inst.LineInfo.full_line_id_select + "] callid [" + (string)tag + "]");
+            Message.Debug("(ActiveCall::OnClickRetrieve) my_line lineid [" + Tools.Inst.LineInfo.full_line_id_select + "] callid [" + tag + "]");
             if (MainWindow.ActiveCTI)
             {                
                 if ((ManagePanel.Amsip.SipCallCollection.Count==1 && ManagePanel.Amsip.SipCallCollection.First().audio_isonhold == 1) || ManagePanel.Amsip.SipCallCollection.Count > 1)
@@ -570,7 +584,7 @@ namespace softphone
                 if (active_call.state == CallInfo.State.RINGING)
                     return new GroupButtonImage(new List<ButtonImage>()
                         {
-                            new ButtonImage("answer", new delegate_on_click(this.OnClickAnswer), active_call.callId, 30),
+                            new ButtonImage("answer", new delegate_on_click(this.OnClickAnswer), active_call.otherInfoNumber, 30),
                             new ButtonImage("close", new delegate_on_click(this.OnClickClose), (object) active_call, 30)
                         }, (object)null, 7);
                 if (active_call.state == CallInfo.State.ACTIVE)
@@ -598,7 +612,7 @@ namespace softphone
             if (active_call.state == CallInfo.State.RINGING)
                 return new GroupButtonImage(new List<ButtonImage>()
                     {
-                        new ButtonImage("answer", new delegate_on_click(this.OnClickAnswer), active_call.callId, 30),
+                        new ButtonImage("answer", new delegate_on_click(this.OnClickAnswer), active_call.otherInfoNumber, 30),
                         new ButtonImage("close", new delegate_on_click(this.OnClickClose), (object) active_call, 30),
                         new ButtonImage("divert", new delegate_on_click(this.OnClickDivert), active_call.callId, 30)
                     }, (object)null, 7);
@@ -614,6 +628,12 @@ namespace softphone
                     {
                       new ButtonImage("close", new delegate_on_click(this.OnClickClose), (object) active_call, 30),
                         new ButtonImage("divert", new delegate_on_click(this.OnClickDivert), active_call.callId, 30)
+                    }, (object)null, 7);
+            if (active_call.state == CallInfo.State.HOLDING)
+                return new GroupButtonImage(new List<ButtonImage>()
+                    {
+                      new ButtonImage("retrieve", new delegate_on_click(this.OnClickRetrieve), active_call.callId, 30),
+                      new ButtonImage("close", new delegate_on_click(this.OnClickClose), (object) active_call, 30)
                     }, (object)null, 7);
             return (GroupButtonImage)null;
         }

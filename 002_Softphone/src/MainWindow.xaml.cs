@@ -8,7 +8,9 @@ using System.Windows.Shapes;
 using jalnorel;
 using Softphone.Sources.Calls;
 using softphone.UIElementEdit;
+using softphone.CustomCommand;
 using ToastNotifications;
+using ToastNotifications.Core;
 using static jalnorel.WindowsApi;
 
 namespace softphone
@@ -105,6 +107,8 @@ namespace softphone
             Closing += MainWindow_Closing;
         }
 
+        public ManagePanel Manage => _manage;
+
         /// <summary>
         /// La fenêtre de connexion ; une connexion réussie ouvre cette fenêtre.
         /// </summary>
@@ -167,6 +171,10 @@ namespace softphone
 
             Show();
             _manage.OnOnline();
+            if (ActiveCTI)
+            {
+                ManagePanel.Amsip.StartAmsip();
+            }
 
             string number = Tools.Inst.GetStrRegistry("uri_number");
             if (!string.IsNullOrWhiteSpace(number))
@@ -176,13 +184,21 @@ namespace softphone
             }
         }
 
+        /// <summary>
+        /// Les appels de ma ligne, donnés par amsip en mode softphone, par le CTI sinon.
+        /// </summary>
+        public void RefreshCalls(List<CallInfo> calls)
+        {
+            ActiveCallList = calls;
+            _manage?.Refresh(calls);
+        }
+
         private void OnLineCalls(List<CallInfo> calls)
         {
-            Dispatcher.Invoke(() =>
+            if (!ActiveCTI)
             {
-                ActiveCallList = calls;
-                _manage.Refresh(ActiveCallList);
-            });
+                Dispatcher.Invoke(() => RefreshCalls(calls));
+            }
         }
 
         private void OnConnection(bool connected)
@@ -208,12 +224,19 @@ namespace softphone
         }
 
         /// <summary>
-        /// Messagerie, fax, appel manqué : le panneau concerné est rafraîchi.
+        /// Messagerie, fax, appel manqué : une notification le dit quelques secondes, et le panneau concerné est rafraîchi.
         /// </summary>
         private void OnInformation(InfoInformation info)
         {
             Dispatcher.Invoke(() =>
             {
+                string from = info.typeEvent == "callmissed" ? (info.alphaEvent + " " + info.numberEvent).Trim() : info.fromEvent;
+                string message = string.Format(Tools.Inst.GetStringDB(Tools.table.language, "notification_" + info.typeEvent), from);
+                Notifier.Notify(() => new CustomCommandNotificationInformation(message, new MessageOptions
+                {
+                    Tag = "information",
+                    Lifetime = TimeSpan.FromSeconds(Tools.Inst.GetDoubleDB(Tools.table.user_param, "notification_lifetime"))
+                }));
                 if (info.typeEvent == "fax")
                 {
                     if (!_manage.FaxPanel.RefreshNormal.IsBusy)
@@ -232,7 +255,6 @@ namespace softphone
         {
             Width = Tools.Inst.GetDoubleDB("main_window_width") * Tools.Inst.GetZoom();
             Height = Tools.Inst.GetDoubleDB("main_window_height") * Tools.Inst.GetZoom();
-            _gridMain.ColumnDefinitions[1].Width = new GridLength(Tools.Inst.GetDoubleDB("call_panel_width") * Tools.Inst.GetZoom());
             _gridMain.RowDefinitions[0].Height = new GridLength(Tools.Inst.GetDoubleDB("main_window_header_height") * Tools.Inst.GetZoom());
             _ellipseProfile.Width = _ellipseProfile.Height = Tools.Inst.GetDoubleDB("main_window_header_height") * Tools.Inst.GetZoom() - 20;
         }

@@ -124,18 +124,14 @@ public partial class Platform
                     End(leg, false);
                     Voicemail(lineId, leg);
                 }
-                else if (FindLine(destination) is PhoneInfo to)
-                {
-                    Move(leg, to);
-                }
                 else
                 {
-                    End(leg, false);
+                    Transfer(leg, destination);
                 }
 
                 break;
-            case "sstransfer" when leg != null && FindLine(destination) != null:
-                Move(leg, FindLine(destination));
+            case "sstransfer" when leg != null:
+                Transfer(leg, destination);
                 break;
             case "transfer" when leg != null && legs.FirstOrDefault(c => c.id.ToString() == destination) is Leg other:
                 Leg a = leg.peer, b = other.peer;
@@ -191,6 +187,19 @@ public partial class Platform
         _data.calls.Add(leg);
         Set(leg, state);
         return leg;
+    }
+
+    /// <summary>Sends a call to a line of the platform, or out of it to an outside number.</summary>
+    private void Transfer(Leg leg, string destination)
+    {
+        if (FindLine(destination) is PhoneInfo to)
+        {
+            Move(leg, to);
+        }
+        else
+        {
+            End(leg, false);
+        }
     }
 
     /// <summary>Moves a call to another line: it leaves this one and rings there, or waits there when it is a park.</summary>

@@ -236,17 +236,20 @@ AM_API int am_codec_info_modify(AM_CODEC_INFO *info, int index)
 
 /* ---- sound cards: two each way ---- */
 
-static int find_card(AM_SNDCARD *card)
+/* Card -1 is the default one: the card selected last. */
+static int find_card(AM_SNDCARD *card, int selected)
 {
-    if (!initialized || !card || card->card < 0 || card->card > 1) return -1;
+    if (!initialized || !card) return -1;
+    if (card->card == -1) card->card = selected;
+    if (card->card < 0 || card->card > 1) return -1;
     copy(card->name, cards[card->card], sizeof card->name);
     copy(card->driver_type, "WASAPI", sizeof card->driver_type);
     card->capabilities = 3;
     return 0;
 }
 
-AM_API int am_option_find_in_sound_card(AM_SNDCARD *card) { return find_card(card); }
-AM_API int am_option_find_out_sound_card(AM_SNDCARD *card) { return find_card(card); }
+AM_API int am_option_find_in_sound_card(AM_SNDCARD *card) { return find_card(card, selected_in); }
+AM_API int am_option_find_out_sound_card(AM_SNDCARD *card) { return find_card(card, selected_out); }
 AM_API int am_option_find_camera(AM_CAMERA *camera) { (void)camera; return -1; }
 AM_API int am_option_select_in_sound_card(int index) { return index == 0 || index == 1 ? (selected_in = index, 0) : -1; }
 AM_API int am_option_select_out_sound_card(int index) { return index == 0 || index == 1 ? (selected_out = index, 0) : -1; }

@@ -63,7 +63,7 @@ public class WindowsApiTests : PlatformTest
     public async Task Divert_ToVoicemailOrToAnotherLine()
     {
         CallInfo call = await BrunoCallsAsync();
-        Api.RcDivert("1001", call.callId.ToString());
+        Api.RcDivert("1001", call.callId.ToString(), "");
         await NextMyCalls(CallInfo.State.DISCONNECTED);
         InfoInformation notice = await Next(Notices, _ => true);
         Assert.Equal(("mevo", 2, 20, "+33144556602"), (notice.typeEvent, notice.nbNew, notice.nbQuota, notice.fromEvent));

@@ -69,8 +69,8 @@ public class WindowsApi
 
     public void RcDial(string lineId, string number) => Mqtt.Command(lineId, "dial", number);
 
-    /// <summary>Diverts a ringing call to destination; with no destination, to the line's voicemail.</summary>
-    public void RcDivert(string lineId, string callId, string destination = "") => Mqtt.Command(lineId, "divert", destination, callId);
+    /// <summary>Diverts a ringing call to destination; to the line's voicemail when destination is empty.</summary>
+    public void RcDivert(string lineId, string callId, string destination) => Mqtt.Command(lineId, "divert", destination, callId);
 
     public void RcHold(string lineId, ulong callId) => Mqtt.Command(lineId, "hold", null, callId.ToString());
 
@@ -78,7 +78,7 @@ public class WindowsApi
 
     public void RcHangup(string lineId, ulong callId) => Mqtt.Command(lineId, "hangup", null, callId.ToString());
 
-    /// <summary>Single-step transfer of a call of lineId to the line destLineId.</summary>
+    /// <summary>Single-step transfer of a call of lineId to the line destLineId (or to an outside number).</summary>
     public void RcSSTransfer(string lineId, ulong callId, string destLineId) => Mqtt.Command(lineId, "sstransfer", destLineId, callId.ToString());
 
     /// <summary>Joins the far ends of two calls of lineId and leaves both.</summary>

@@ -1451,11 +1451,11 @@ namespace Softphone.Sources.Calls
                     }
                     else if (evt.nid > 0)
                     {
-                        API_process_events_sid(ctx, ref evt);
+                        API_process_events_nid(ctx, ref evt);
                     }
                     else if (evt.sid > 0)
                     {
-                        API_process_events_nid(ctx, ref evt);
+                        API_process_events_sid(ctx, ref evt);
                     }
                     else
                     { /* event with no context */

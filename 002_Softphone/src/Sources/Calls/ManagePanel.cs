@@ -88,7 +88,7 @@ public class ManagePanel
     public MainWindow MainWindow
     {
         get { return main; }
-        set { main = value; }
+        set { main = value; Amsip.MainWindow = value; }
     }
 
     public static CallPanel CallPanel
