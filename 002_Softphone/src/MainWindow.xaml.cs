@@ -231,7 +231,8 @@ namespace softphone
             Dispatcher.Invoke(() =>
             {
                 string from = info.typeEvent == "callmissed" ? (info.alphaEvent + " " + info.numberEvent).Trim() : info.fromEvent;
-                string message = string.Format(Tools.Inst.GetStringDB(Tools.table.language, "notification_" + info.typeEvent), from);
+                string key = "notification_" + info.typeEvent;
+                string message = string.Format(Tools.Inst.GetStringDB(Tools.table.language, key), from);
                 Notifier.Notify(() => new CustomCommandNotificationInformation(message, new MessageOptions
                 {
                     Tag = "information",
