@@ -25,6 +25,9 @@ namespace softphone
         public class Tab
         {
             private readonly TextBlock _text;
+            private readonly TextBlock _marker = new TextBlock { Foreground = ColorEdit.White, Margin = new Thickness(6, 0, 6, 0) };
+            private readonly Border _markerBorder;
+            private int _markerCount;
 
             public Tab(string text, NameElement name, Grid panel)
             {
@@ -38,7 +41,23 @@ namespace softphone
                 stack.Children.Add(_text);
                 GridContent = new Grid { Cursor = Cursors.Hand, Background = Brushes.Transparent, ToolTip = text };
                 GridContent.Children.Add(stack);
+                _markerBorder = new Border { Child = _marker, Background = ColorEdit.Red, CornerRadius = new CornerRadius(8), HorizontalAlignment = HorizontalAlignment.Right, VerticalAlignment = VerticalAlignment.Top, Margin = new Thickness(0, 5, 5, 0), Visibility = Visibility.Collapsed };
+                GridContent.Children.Add(_markerBorder);
             }
+
+            /// <summary>Le nombre de nouveautés du panneau (appels manqués, messages, fax), affiché sur l'onglet tant qu'il n'est pas ouvert.</summary>
+            public int Marker
+            {
+                get => _markerCount;
+                set
+                {
+                    _markerCount = value;
+                    _marker.Text = value.ToString();
+                    _markerBorder.Visibility = value > 0 ? Visibility.Visible : Visibility.Collapsed;
+                }
+            }
+
+            public bool IsSelected => Panel.Visibility == Visibility.Visible;
 
             public NameElement Name { get; }
 
@@ -50,12 +69,16 @@ namespace softphone
             {
                 GridContent.Background = selected ? ColorEdit.PrimaryTransparent : Brushes.Transparent;
                 Panel.Visibility = selected ? Visibility.Visible : Visibility.Collapsed;
+                if (selected)
+                {
+                    Marker = 0;
+                }
             }
 
             internal void Resize()
             {
                 GridContent.Height = Tools.Inst.GetDoubleDB("menu_left_tab_height") * Tools.Inst.GetZoom();
-                _text.FontSize = Tools.Inst.GetDoubleDB("menu_left_tab_font_size") * Tools.Inst.GetZoom();
+                _text.FontSize = _marker.FontSize = Tools.Inst.GetDoubleDB("menu_left_tab_font_size") * Tools.Inst.GetZoom();
             }
         }
 

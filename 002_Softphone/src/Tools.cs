@@ -1000,7 +1000,7 @@ namespace softphone
         {
             foreach (char c in str)
             {
-                if (!char.IsDigit(c) && !c.Equals('+') && !char.IsDigit(c))
+                if (!char.IsDigit(c) && !c.Equals('+') && c != ' ')
                 {
                     return false;
                 }

@@ -574,6 +574,7 @@ namespace Softphone.Sources.Panel.Settings
 
             textVersion = new TextBlock();
             string version = Tools.Inst.GetStringDB(user_param, "version");
+            textVersion.Text = version;
             textVersion.TextAlignment = TextAlignment.Right;
             borderBottom.Child = textVersion;
             textVersion.FontSize = 16;

@@ -1004,7 +1004,7 @@ namespace Softphone.Sources.Panel.Settings
 
         public void Play(object tag)
         {
-            Sources.Calls.IncomingCallRinger.StartRinging_file(combobox_ringing.Text);
+            Sources.Calls.IncomingCallRinger.StartRinging_file(combobox_ringing.Text + ".wav");
 
             gp_btn_two_stop.StackPanel.Visibility = Visibility.Visible;
             gp_btn_two.StackPanel.Visibility = Visibility.Collapsed;
