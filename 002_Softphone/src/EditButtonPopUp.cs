@@ -435,7 +435,7 @@ namespace softphone {
                 }
 
                 if (!string.IsNullOrWhiteSpace(button.GetParams()) && button.GetParams().Length > 3) {
-                    string id_new = ButtonEntry.GetLineId(button);
+                    string id_new = ParkEntry.GetLineId(button);
                     if (!string.IsNullOrWhiteSpace(id_new)) {
                         switch (button.GetFunction()) {
                             case "Supervision":

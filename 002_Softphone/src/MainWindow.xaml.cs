@@ -143,6 +143,7 @@ namespace softphone
                 api.LineCallsChanged -= OnLineCalls;
                 api.ConnectionChanged -= OnConnection;
                 api.InformationReceived -= OnInformation;
+                api.SupervisedCallsChanged -= OnSupervisedCalls;
                 _ = api.DisconnectAsync();
             }
             _manage?.OnOffline();
@@ -168,9 +169,11 @@ namespace softphone
             api.LineCallsChanged += OnLineCalls;
             api.ConnectionChanged += OnConnection;
             api.InformationReceived += OnInformation;
+            api.SupervisedCallsChanged += OnSupervisedCalls;
 
             Show();
             _manage.OnOnline();
+            _manage.DialPanel.RefreshButtons();
             if (ActiveCTI)
             {
                 ManagePanel.Amsip.StartAmsip();
@@ -201,6 +204,21 @@ namespace softphone
             }
         }
 
+        /// <summary>
+        /// Les appels d'une ligne supervisée, d'une file ou d'un parking : les boutons de supervision et la liste d'attente affichée les suivent.
+        /// </summary>
+        private void OnSupervisedCalls(CallInfo[] calls, string lineId)
+        {
+            Dispatcher.Invoke(() =>
+            {
+                _manage.DialPanel.UpdateSupervision(calls, lineId);
+                if (ManagePanel.supWaitPopUp.IsShow)
+                {
+                    ManagePanel.supWaitPopUp.Update(calls, lineId);
+                }
+            });
+        }
+
         private void OnConnection(bool connected)
         {
             Dispatcher.Invoke(() =>
@@ -214,6 +232,7 @@ namespace softphone
                 {
                     _manage.LostConnectionPopUp.Hide();
                     _manage.OnOnline();
+                    _manage.DialPanel.RefreshButtons();
                 }
                 else
                 {

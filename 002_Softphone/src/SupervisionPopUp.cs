@@ -277,7 +277,7 @@ namespace softphone
 
             button = _button;
 
-            line_id = ButtonEntry.GetLineId(_button);
+            line_id = ParkEntry.GetLineId(_button);
            
 
             this.textblock_title.Text = "";
@@ -285,7 +285,7 @@ namespace softphone
             try
             {
 
-                if (string.IsNullOrWhiteSpace(line_id))
+                if (!string.IsNullOrWhiteSpace(line_id))
                 {
                     Initialize();
                 }

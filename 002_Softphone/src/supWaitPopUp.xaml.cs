@@ -264,7 +264,7 @@ namespace softphone
         public void Resize()
         {
             GridContent.Height = 365 * Tools.Inst.GetZoom();
-            GridContent.Width = 600 + Tools.Inst.GetZoom();
+            GridContent.Width = 600 * Tools.Inst.GetZoom();
             errorMessage.Visibility = Visibility.Visible;
             errorMessage.FontSize = Tools.Inst.GetDoubleDB(Tools.style.add_contact_popup_textbox_font_size.ToString()) * Tools.Inst.GetZoom();
             title.FontSize = Tools.Inst.GetDoubleDB(Tools.style.add_contact_popup_font_size.ToString()) * Tools.Inst.GetZoom();

@@ -1,9 +1,15 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using jalnorel;
+using MQTTnet;
 using Softphone.Sources.Calls;
 using softphone;
+using softphone.Sources.Supervision;
 using softphone.UIElementEdit;
+using CallInfo = jalnorel.WindowsApi.CallInfo;
 
 namespace Softphone.Sources.UI.Panel
 {
@@ -12,6 +18,9 @@ namespace Softphone.Sources.UI.Panel
     /// </summary>
     public class DialPanel
     {
+        private readonly WindowMessage Message = new WindowMessage(log4net.LogManager.GetLogger(typeof(DialPanel)));
+        private readonly WrapPanel _buttons = new WrapPanel { Margin = new Thickness(15, 0, 15, 10) };
+        private List<ButtonEntry> _entries = new List<ButtonEntry>();
         private readonly SupWaitPopUp _supWaitPopUp;
         private readonly SupervisionPopUp _supervisionPopUp;
         private readonly Button _buttonRedial = new Button();
@@ -39,9 +48,12 @@ namespace Softphone.Sources.UI.Panel
 
             GridContent = new Grid();
             GridContent.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
+            GridContent.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
             GridContent.RowDefinitions.Add(new RowDefinition());
             GridContent.Children.Add(_buttonRedial);
-            Grid.SetRow(Bookmark.GridContent, 1);
+            Grid.SetRow(_buttons, 1);
+            GridContent.Children.Add(_buttons);
+            Grid.SetRow(Bookmark.GridContent, 2);
             GridContent.Children.Add(Bookmark.GridContent);
         }
 
@@ -55,8 +67,40 @@ namespace Softphone.Sources.UI.Panel
 
         public Grid GridContent { get; }
 
+        /// <summary>
+        /// Les boutons de supervision de l'utilisateur : le programme s'abonne aux événements de leurs lignes et demande leurs appels.
+        /// </summary>
+        public async void RefreshButtons()
+        {
+            _entries = Tools.Inst.GetSupervisions(Tools.Inst.GetUiStorage()).Where(button => !string.IsNullOrWhiteSpace(button.GetParams()))
+                .OrderBy(button => button.orderTag).Select(button => new ButtonEntry(button, _supWaitPopUp, _supervisionPopUp)).ToList();
+            _buttons.Children.Clear();
+            _entries.ForEach(entry => _buttons.Children.Add(entry.GridContent));
+            MqttJalnorel mqtt = Tools.Inst.WindowsApi.Mqtt;
+            foreach (string lineId in _entries.Select(entry => ButtonEntry.GetExternalLineId(entry.Button)).Distinct())
+            {
+                try
+                {
+                    Message.Debug("(DialPanel::RefreshButtons) Subscribing buttons topic [" + mqtt.EventTopic(lineId) + "]");
+                    await mqtt.MqttClient.SubscribeAsync(new MqttTopicFilterBuilder().WithTopic(mqtt.EventTopic(lineId)).WithAtLeastOnceQoS().Build());
+                    await mqtt.RcGetCallInfoAsync(lineId);
+                }
+                catch (Exception e)
+                {
+                    Message.Error("(DialPanel::RefreshButtons)", e);
+                }
+            }
+        }
+
+        /// <summary>Les appels d'une ligne supervisée : ses boutons en prennent l'état.</summary>
+        public void UpdateSupervision(CallInfo[] calls, string lineId)
+        {
+            _entries.Where(entry => ButtonEntry.GetExternalLineId(entry.Button) == lineId).ToList().ForEach(entry => entry.Update(calls));
+        }
+
         public void Resize()
         {
+            _entries.ForEach(entry => entry.Resize());
             _buttonRedial.Height = Tools.Inst.GetDoubleDB("add_contact_popup_button_height") * Tools.Inst.GetZoom();
             _buttonRedial.FontSize = Tools.Inst.GetDoubleDB("add_contact_popup_button_font_size") * Tools.Inst.GetZoom();
         }
