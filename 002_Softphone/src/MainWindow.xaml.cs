@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Diagnostics;
+using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media;
@@ -32,6 +34,7 @@ namespace softphone
         private ManagePanel _manage;
         private LoginWindow _loginWindow;
         private bool _disconnecting;
+        private readonly HashSet<ulong> _sheets = new HashSet<ulong>();
 
         /// <summary>Vrai : les appels passent par le softphone (SIP) ; faux : le poste de bureau est piloté (CTI).</summary>
         public static bool ActiveCTI { get; set; }
@@ -170,6 +173,7 @@ namespace softphone
             api.ConnectionChanged += OnConnection;
             api.InformationReceived += OnInformation;
             api.SupervisedCallsChanged += OnSupervisedCalls;
+            _ = api.Mqtt.RcGetCallInfoAsync(api.Mqtt.LineId);
 
             Show();
             _manage.OnOnline();
@@ -193,7 +197,25 @@ namespace softphone
         public void RefreshCalls(List<CallInfo> calls)
         {
             ActiveCallList = calls;
+            _sheets.IntersectWith(calls.Select(call => call.callId));
+            calls.Where(call => call.state != CallInfo.State.DISCONNECTED && _sheets.Add(call.callId)).ToList().ForEach(OpenSheet);
             _manage?.Refresh(calls);
+        }
+
+        /// <summary>
+        /// La fiche CRM d'un nouvel appel s'ouvre dans le navigateur, comme les autres réglages le disent
+        /// (link_activate, link_type : entrants, sortants ou les deux, link_url suivie du numéro, link_format_number : national ou international).
+        /// </summary>
+        private static void OpenSheet(CallInfo call)
+        {
+            double type = Tools.Inst.GetDoubleRegistry("link_type");
+            string url = Tools.Inst.GetStrRegistry("link_url");
+            if (!Tools.Inst.GetBoolRegistry("link_activate") || string.IsNullOrWhiteSpace(url) || (type <= 0 && call.myInfoIscaller) || (type == 1 && !call.myInfoIscaller))
+            {
+                return;
+            }
+            string number = Tools.Inst.GetDoubleRegistry("link_format_number") == 1 ? Tools.Inst.FormatNumberToE164(call.otherInfoNumber) : Tools.Inst.FormatNumberToNationalFormat(call.otherInfoNumber);
+            Process.Start(new ProcessStartInfo(url + number) { UseShellExecute = true });
         }
 
         private void OnLineCalls(List<CallInfo> calls)

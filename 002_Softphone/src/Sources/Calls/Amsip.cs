@@ -235,7 +235,8 @@ namespace Softphone.Sources.Calls
         }
 
         /// <summary>
-        /// La liste des appels de la fenêtre principale suit les appels SIP.
+        /// La liste des appels de la fenêtre principale suit les appels SIP ; un appel en attente reste ACTIVE
+        /// (ActiveCall lit l'attente sur le SipCall, audio_isonhold).
         /// </summary>
         private void Refresh()
         {
@@ -246,8 +247,7 @@ namespace Softphone.Sources.Calls
         private static CallInfo ToCallInfo(SipCall call) => new CallInfo
         {
             callId = call.CallId,
-            state = call.state == CallState.Active ? (call.audio_isonhold == 1 ? CallInfo.State.HOLDING : CallInfo.State.ACTIVE)
-                : call.isIncomingCall ? CallInfo.State.RINGING : CallInfo.State.ALERTING,
+            state = call.state == CallState.Active ? CallInfo.State.ACTIVE : call.isIncomingCall ? CallInfo.State.RINGING : CallInfo.State.ALERTING,
             otherInfoNumber = call.RemoteCallerNumber,
             otherInfoName = call.RemoteCallerName,
             myInfoIscaller = !call.isIncomingCall,

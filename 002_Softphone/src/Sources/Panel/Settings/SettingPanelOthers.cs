@@ -166,7 +166,7 @@ namespace Softphone.Sources.Panel.Settings
             Grid.SetColumn(textblock_title_ringing_message, 0);
 
             list_combo_all_ringing = new List<string>();
-            DirectoryInfo d = new DirectoryInfo("ringers\\ring\\");
+            DirectoryInfo d = new DirectoryInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ringers", "ring"));
             FileInfo[] Files = d.GetFiles("*.wav");
             foreach (FileInfo f in Files)
             {
