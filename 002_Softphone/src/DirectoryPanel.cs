@@ -21,7 +21,7 @@ namespace softphone
         private readonly bool _showButtons;
         private readonly ContactPopUp _contactPopUp;
         private readonly ListVirtual _list = new ListVirtual();
-        private readonly Button _buttonAdd = new Button();
+        private readonly ButtonEdit _buttonAdd = new ButtonEdit("title_add_contact", ColorEdit.Primary);
 
         /// <param name="showButtons">Chaque contact a ses boutons (appeler, favori, fiche).</param>
         public DirectoryPanel(bool showButtons, ContactPopUp contactPopUp)
@@ -34,10 +34,6 @@ namespace softphone
             RefreshUser.DoWork += (sender, e) => e.Result = Tools.Inst.WindowsApi.WebServices.GetContactUser().datas;
             RefreshUser.RunWorkerCompleted += (sender, e) => OnRefreshed(e, () => DataContactUserList = (List<DataContactUser>)e.Result);
 
-            _buttonAdd.Content = Tools.Inst.GetStringDB(Tools.table.language, "title_add_contact");
-            _buttonAdd.Style = (Style)Application.Current.Resources["RoundedButton"];
-            _buttonAdd.Background = ColorEdit.Primary;
-            _buttonAdd.Foreground = ColorEdit.White;
             _buttonAdd.HorizontalAlignment = HorizontalAlignment.Right;
             _buttonAdd.Margin = new Thickness(0, 0, 20, 10);
             _buttonAdd.Visibility = showButtons ? Visibility.Visible : Visibility.Collapsed;
@@ -47,12 +43,7 @@ namespace softphone
                 _contactPopUp.Show();
             };
 
-            GridContent = new Grid();
-            GridContent.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            GridContent.RowDefinitions.Add(new RowDefinition());
-            GridContent.Children.Add(_buttonAdd);
-            Grid.SetRow(_list.GridContent, 1);
-            GridContent.Children.Add(_list.GridContent);
+            GridContent = new GridEdit(_buttonAdd, _list.GridContent);
         }
 
         /// <summary>Les contacts personnels, lus aussi pour reconnaître un appelant.</summary>
@@ -101,8 +92,6 @@ namespace softphone
 
         public void Resize()
         {
-            _buttonAdd.Height = Tools.Inst.GetDoubleDB("add_contact_popup_button_height") * Tools.Inst.GetZoom();
-            _buttonAdd.FontSize = Tools.Inst.GetDoubleDB("add_contact_popup_button_font_size") * Tools.Inst.GetZoom();
             _list.Resize();
         }
 

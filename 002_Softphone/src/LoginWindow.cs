@@ -22,7 +22,7 @@ namespace softphone
         private readonly CheckBox _rememberLogins = new CheckBox();
         private readonly CheckBox _rememberPassword = new CheckBox();
         private readonly TextBlock _error = new TextBlock { Foreground = ColorEdit.Red, TextWrapping = TextWrapping.Wrap, Visibility = Visibility.Collapsed };
-        private readonly Button _buttonConnect = new Button();
+        private readonly ButtonEdit _buttonConnect = new ButtonEdit("login_connect", ColorEdit.Primary);
         private bool _loggedIn;
 
         /// <summary>La connexion a réussi : l'API CTI connectée et ma ligne.</summary>
@@ -60,11 +60,6 @@ namespace softphone
             _error.Margin = new Thickness(0, 10, 0, 0);
             form.Children.Add(_error);
 
-            _buttonConnect.Content = Tools.Inst.GetStringDB(Tools.table.language, "login_connect");
-            _buttonConnect.Style = (Style)Application.Current.Resources["RoundedButton"];
-            _buttonConnect.Background = ColorEdit.Primary;
-            _buttonConnect.Foreground = ColorEdit.White;
-            _buttonConnect.Height = Tools.Inst.GetDoubleDB("add_contact_popup_button_height") * Tools.Inst.GetZoom();
             _buttonConnect.Margin = new Thickness(0, 20, 0, 0);
             _buttonConnect.Cursor = Cursors.Hand;
             _buttonConnect.IsDefault = true;

@@ -49,14 +49,14 @@ namespace softphone
             }
 
             StackPanel buttons = new StackPanel { Orientation = Orientation.Horizontal, HorizontalAlignment = HorizontalAlignment.Right };
-            buttons.Children.Add(NewButton(Tools.Inst.GetStringDB(Tools.table.language, _confirm ? "yes" : "ok"), ColorEdit.Primary, () =>
+            buttons.Children.Add(NewButton(_confirm ? "yes" : "ok", ColorEdit.Primary, () =>
             {
                 result = _confirm ? MessageBoxResult.Yes : MessageBoxResult.OK;
                 window.Close();
             }));
             if (_confirm)
             {
-                buttons.Children.Add(NewButton(Tools.Inst.GetStringDB(Tools.table.language, "no"), ColorEdit.Red, window.Close));
+                buttons.Children.Add(NewButton("no", ColorEdit.Red, window.Close));
             }
 
             StackPanel content = new StackPanel { Margin = new Thickness(20), MaxWidth = 400 };
@@ -68,17 +68,11 @@ namespace softphone
             return result;
         }
 
-        private static Button NewButton(string text, Brush background, System.Action onClick)
+        private static Button NewButton(string textKey, Brush background, System.Action onClick)
         {
-            Button button = new Button
+            ButtonEdit button = new ButtonEdit(textKey, background)
             {
-                Content = text,
-                Background = background,
-                Foreground = ColorEdit.White,
-                Style = (Style)Application.Current.Resources["RoundedButton"],
-                Height = Tools.Inst.GetDoubleDB("add_contact_popup_button_height"),
                 Width = Tools.Inst.GetDoubleDB("add_contact_popup_button_width"),
-                FontSize = Tools.Inst.GetDoubleDB("add_contact_popup_button_font_size"),
                 Margin = new Thickness(10, 0, 0, 0)
             };
             button.Click += (sender, e) => onClick();

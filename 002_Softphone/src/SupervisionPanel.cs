@@ -26,17 +26,13 @@ namespace softphone
         private readonly TabControlAdministratedLine _model = new TabControlAdministratedLine();
         private readonly SortBar _sortBar;
         private readonly TextBoxEdit _filter = new TextBoxEdit { Margin = new Thickness(10, 10, 10, 5) };
-        private readonly Button _buttonAdd = new Button();
+        private readonly ButtonEdit _buttonAdd = new ButtonEdit("supervision_add_button", ColorEdit.Primary);
 
         public SupervisionPanel(EditButtonPopUp editButtonPopUp)
         {
             _editButtonPopUp = editButtonPopUp;
             _editButtonPopUp.SupervisionPanel = this;
 
-            _buttonAdd.Content = Tools.Inst.GetStringDB(Tools.table.language, "supervision_add_button");
-            _buttonAdd.Style = (Style)Application.Current.Resources["RoundedButton"];
-            _buttonAdd.Background = ColorEdit.Primary;
-            _buttonAdd.Foreground = ColorEdit.White;
             _buttonAdd.HorizontalAlignment = HorizontalAlignment.Right;
             _buttonAdd.Margin = new Thickness(0, 0, 20, 10);
             _buttonAdd.Click += (sender, e) => _editButtonPopUp.Show(new SupervisionData
@@ -132,8 +128,6 @@ namespace softphone
 
         public void Resize()
         {
-            _buttonAdd.Height = Tools.Inst.GetDoubleDB("add_contact_popup_button_height") * Tools.Inst.GetZoom();
-            _buttonAdd.FontSize = Tools.Inst.GetDoubleDB("add_contact_popup_button_font_size") * Tools.Inst.GetZoom();
             _filter.Height = Tools.Inst.GetDoubleDB("add_contact_popup_textbox_form") * Tools.Inst.GetZoom();
             _sortBar.Resize();
             _buttons.Resize();

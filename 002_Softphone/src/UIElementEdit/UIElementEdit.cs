@@ -29,6 +29,38 @@ namespace softphone.UIElementEdit
         }
     }
 
+    /// <summary>
+    /// Bouton arrondi (style RoundedButton) : son texte est celui de la clé de langue, sa taille celle des boutons des popups.
+    /// </summary>
+    public class ButtonEdit : Button
+    {
+        public ButtonEdit(string textKey, Brush background)
+        {
+            Content = Tools.Inst.GetStringDB(Tools.table.language, textKey);
+            Style = (Style)Application.Current.Resources["RoundedButton"];
+            Background = background;
+            Foreground = ColorEdit.White;
+            Height = Tools.Inst.GetDoubleDB("add_contact_popup_button_height") * Tools.Inst.GetZoom();
+            FontSize = Tools.Inst.GetDoubleDB("add_contact_popup_button_font_size") * Tools.Inst.GetZoom();
+        }
+    }
+
+    /// <summary>
+    /// Grille en lignes : chaque élément sur sa ligne, à sa hauteur, le dernier prenant la place qui reste.
+    /// </summary>
+    public class GridEdit : Grid
+    {
+        public GridEdit(params UIElement[] rows)
+        {
+            for (int i = 0; i < rows.Length; i++)
+            {
+                RowDefinitions.Add(new RowDefinition { Height = i < rows.Length - 1 ? GridLength.Auto : new GridLength(1, GridUnitType.Star) });
+                SetRow(rows[i], i);
+                Children.Add(rows[i]);
+            }
+        }
+    }
+
     public class TextBoxEdit : TextBox
     {
         public TextBoxEdit()

@@ -129,9 +129,12 @@ INSERT INTO language VALUES ('input_device_choices', 'Périphérique d''entrée'
 INSERT INTO language VALUES ('login_connect', 'Se connecter', 'Log in');
 INSERT INTO language VALUES ('login_error_password', 'Identifiant ou mot de passe incorrect', 'Wrong user name or password');
 INSERT INTO language VALUES ('login_error_server', 'Le serveur ne répond pas :', 'The server does not answer:');
+INSERT INTO language VALUES ('login_password', 'Mot de passe', 'Password');
 INSERT INTO language VALUES ('login_remember_logins', 'Retenir l''identifiant', 'Remember the user name');
 INSERT INTO language VALUES ('login_remember_password', 'Retenir le mot de passe', 'Remember the password');
+INSERT INTO language VALUES ('login_server', 'Adresse du serveur', 'Server address');
 INSERT INTO language VALUES ('login_title', 'Connexion', 'Log in');
+INSERT INTO language VALUES ('login_user', 'Identifiant', 'User name');
 INSERT INTO language VALUES ('mevo_unread', 'Nouveau', 'New');
 INSERT INTO language VALUES ('name', 'Nom', 'Name');
 INSERT INTO language VALUES ('network_problem', 'Problème de réseau', 'Network problem');

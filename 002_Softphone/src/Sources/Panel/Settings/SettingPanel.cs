@@ -17,8 +17,8 @@ namespace Softphone.Sources.Panel.Settings
         private readonly SettingPanelForward _forward;
         private readonly SettingPanelOthers _others;
         private readonly Grid _content = new Grid();
-        private readonly Button _buttonForward = new Button();
-        private readonly Button _buttonOthers = new Button();
+        private readonly ButtonEdit _buttonForward = new ButtonEdit("setting_forward_title", ColorEdit.White);
+        private readonly ButtonEdit _buttonOthers = new ButtonEdit("setting_cti_title", ColorEdit.White);
         private readonly TextBlock _status = new TextBlock { Foreground = ColorEdit.Anthracite, VerticalAlignment = VerticalAlignment.Center, Margin = new Thickness(20, 0, 0, 0) };
 
         /// <param name="resize">Redimensionne la fenêtre principale, après qu'un réglage a reconstruit son panneau.</param>
@@ -27,12 +27,7 @@ namespace Softphone.Sources.Panel.Settings
             _resize = resize;
             _forward = new SettingPanelForward();
             _others = new SettingPanelOthers(informationPopUp);
-            foreach ((Button button, string text) in new[] { (_buttonForward, "setting_forward_title"), (_buttonOthers, "setting_cti_title") })
-            {
-                button.Content = Tools.Inst.GetStringDB(Tools.table.language, text);
-                button.Style = (Style)Application.Current.Resources["RoundedButton"];
-                button.Margin = new Thickness(20, 0, 0, 0);
-            }
+            _buttonForward.Margin = _buttonOthers.Margin = new Thickness(20, 0, 0, 0);
             _buttonForward.Click += (sender, e) => ShowForward();
             _buttonOthers.Click += (sender, e) => ShowOthers();
             _status.Text = Tools.Inst.GetStringDB(Tools.table.language, "softphone_not_registered");
@@ -41,12 +36,7 @@ namespace Softphone.Sources.Panel.Settings
             tabs.Children.Add(_buttonForward);
             tabs.Children.Add(_buttonOthers);
             tabs.Children.Add(_status);
-            GridContent = new Grid();
-            GridContent.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            GridContent.RowDefinitions.Add(new RowDefinition());
-            GridContent.Children.Add(tabs);
-            Grid.SetRow(_content, 1);
-            GridContent.Children.Add(_content);
+            GridContent = new GridEdit(tabs, _content);
             ShowOthers();
         }
 
@@ -85,8 +75,7 @@ namespace Softphone.Sources.Panel.Settings
 
         public void Resize()
         {
-            _buttonForward.Height = _buttonOthers.Height = Tools.Inst.GetDoubleDB("add_contact_popup_button_height") * Tools.Inst.GetZoom();
-            _buttonForward.FontSize = _buttonOthers.FontSize = _status.FontSize = Tools.Inst.GetDoubleDB("add_contact_popup_button_font_size") * Tools.Inst.GetZoom();
+            _status.FontSize = Tools.Inst.GetDoubleDB("add_contact_popup_button_font_size") * Tools.Inst.GetZoom();
         }
 
         private void ShowForward()

@@ -9,6 +9,7 @@ using jalnorel.WebServices;
 using Softphone.Sources.Calls;
 using Softphone.Sources.UI.Elements;
 using softphone;
+using softphone.UIElementEdit;
 
 namespace Softphone.Sources.UI.Panel
 {
@@ -51,12 +52,7 @@ namespace Softphone.Sources.UI.Panel
                 new SortCol(Tools.Inst.GetStringDB(Tools.table.language, "call_history_panel_actions"), ListRow.ActionsWidth, null)
             });
             _sortBar.GridContent.Margin = new Thickness(10, 0, 10, 5);
-            GridContent = new Grid();
-            GridContent.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            GridContent.RowDefinitions.Add(new RowDefinition());
-            GridContent.Children.Add(_sortBar.GridContent);
-            Grid.SetRow(_list.GridContent, 1);
-            GridContent.Children.Add(_list.GridContent);
+            GridContent = new GridEdit(_sortBar.GridContent, _list.GridContent);
         }
 
         public ManagePanel Manage { get; set; }

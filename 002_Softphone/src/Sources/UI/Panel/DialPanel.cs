@@ -23,7 +23,7 @@ namespace Softphone.Sources.UI.Panel
         private List<ButtonEntry> _entries = new List<ButtonEntry>();
         private readonly SupWaitPopUp _supWaitPopUp;
         private readonly SupervisionPopUp _supervisionPopUp;
-        private readonly Button _buttonRedial = new Button();
+        private readonly ButtonEdit _buttonRedial = new ButtonEdit("dial_redial", ColorEdit.Primary);
 
         public DialPanel(SupWaitPopUp supWaitPopUp, SupervisionPopUp supervisionPopUp, TransfertSupervisionPopUp transfertPopUp)
         {
@@ -31,10 +31,6 @@ namespace Softphone.Sources.UI.Panel
             _supervisionPopUp = supervisionPopUp;
             _supWaitPopUp.Bookmark = Bookmark;
 
-            _buttonRedial.Content = Tools.Inst.GetStringDB(Tools.table.language, "dial_redial");
-            _buttonRedial.Style = (Style)Application.Current.Resources["RoundedButton"];
-            _buttonRedial.Background = ColorEdit.Primary;
-            _buttonRedial.Foreground = ColorEdit.White;
             _buttonRedial.HorizontalAlignment = HorizontalAlignment.Left;
             _buttonRedial.Margin = new Thickness(20, 0, 0, 10);
             _buttonRedial.Click += (sender, e) =>
@@ -46,15 +42,7 @@ namespace Softphone.Sources.UI.Panel
                 }
             };
 
-            GridContent = new Grid();
-            GridContent.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            GridContent.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            GridContent.RowDefinitions.Add(new RowDefinition());
-            GridContent.Children.Add(_buttonRedial);
-            Grid.SetRow(_buttons, 1);
-            GridContent.Children.Add(_buttons);
-            Grid.SetRow(Bookmark.GridContent, 2);
-            GridContent.Children.Add(Bookmark.GridContent);
+            GridContent = new GridEdit(_buttonRedial, _buttons, Bookmark.GridContent);
         }
 
         public ManagePanel Manage { get; set; }
@@ -101,8 +89,6 @@ namespace Softphone.Sources.UI.Panel
         public void Resize()
         {
             _entries.ForEach(entry => entry.Resize());
-            _buttonRedial.Height = Tools.Inst.GetDoubleDB("add_contact_popup_button_height") * Tools.Inst.GetZoom();
-            _buttonRedial.FontSize = Tools.Inst.GetDoubleDB("add_contact_popup_button_font_size") * Tools.Inst.GetZoom();
         }
     }
 }

@@ -7,6 +7,7 @@ using jalnorel.WebServices;
 using Softphone.Sources.Calls;
 using Softphone.Sources.UI.Elements;
 using softphone;
+using softphone.UIElementEdit;
 using ProgressBar = Softphone.Sources.UI.Elements.ProgressBar;
 
 namespace Softphone.Sources.UI.Panel
@@ -35,12 +36,7 @@ namespace Softphone.Sources.UI.Panel
                 Initialize((Mevo)e.Result);
             };
             _quota.GridContent.Margin = new Thickness(20, 0, 20, 10);
-            GridContent = new Grid();
-            GridContent.RowDefinitions.Add(new RowDefinition { Height = GridLength.Auto });
-            GridContent.RowDefinitions.Add(new RowDefinition());
-            GridContent.Children.Add(_quota.GridContent);
-            Grid.SetRow(_list.GridContent, 1);
-            GridContent.Children.Add(_list.GridContent);
+            GridContent = new GridEdit(_quota.GridContent, _list.GridContent);
         }
 
         public ManagePanel Manage { get; set; }
