@@ -60,23 +60,23 @@ namespace Softphone.Sources.UI.Panel
         /// </summary>
         public async void RefreshButtons()
         {
-            _entries = Tools.Inst.GetSupervisions(Tools.Inst.GetUiStorage()).Where(button => !string.IsNullOrWhiteSpace(button.GetParams()))
-                .OrderBy(button => button.orderTag).Select(button => new ButtonEntry(button, _supWaitPopUp, _supervisionPopUp)).ToList();
-            _buttons.Children.Clear();
-            _entries.ForEach(entry => _buttons.Children.Add(entry.GridContent));
-            MqttJalnorel mqtt = Tools.Inst.WindowsApi.Mqtt;
-            foreach (string lineId in _entries.Select(entry => ButtonEntry.GetExternalLineId(entry.Button)).Distinct())
+            try
             {
-                try
+                _entries = Tools.Inst.GetSupervisions(Tools.Inst.GetUiStorage()).Where(button => !string.IsNullOrWhiteSpace(button.GetParams()))
+                    .OrderBy(button => button.orderTag).Select(button => new ButtonEntry(button, _supWaitPopUp, _supervisionPopUp)).ToList();
+                _buttons.Children.Clear();
+                _entries.ForEach(entry => _buttons.Children.Add(entry.GridContent));
+                MqttJalnorel mqtt = Tools.Inst.WindowsApi.Mqtt;
+                foreach (string lineId in _entries.Select(entry => ButtonEntry.GetExternalLineId(entry.Button)).Distinct())
                 {
                     Message.Debug("(DialPanel::RefreshButtons) Subscribing buttons topic [" + mqtt.EventTopic(lineId) + "]");
                     await mqtt.MqttClient.SubscribeAsync(new MqttTopicFilterBuilder().WithTopic(mqtt.EventTopic(lineId)).WithAtLeastOnceQoS().Build());
                     await mqtt.RcGetCallInfoAsync(lineId);
                 }
-                catch (Exception e)
-                {
-                    Message.Error("(DialPanel::RefreshButtons)", e);
-                }
+            }
+            catch (Exception e)
+            {
+                Message.Error("(DialPanel::RefreshButtons)", e);
             }
         }
 
