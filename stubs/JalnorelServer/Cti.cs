@@ -24,6 +24,8 @@ public class Leg
     public bool answered;
     public DateTime start;
     [JsonIgnore] public Leg peer;
+    /// <summary>The call's id between the platform and the softphone of its line, while one knows of it.</summary>
+    [JsonIgnore] public string sip;
 }
 
 public partial class Platform
@@ -72,7 +74,12 @@ public partial class Platform
 
     private PhoneInfo Line(string lineId) => _data.lines.FirstOrDefault(l => l.line_id_select == lineId);
 
-    private PhoneInfo FindLine(string destination) => Line(BareLineId(destination ?? "")) ?? _data.lines.FirstOrDefault(l => l.e164.Contains(destination) || l.s164.Contains(destination));
+    /// <summary>A line by its id, its short number, its E164 or its national form.</summary>
+    private PhoneInfo FindLine(string destination)
+    {
+        string e164 = destination?.StartsWith('0') == true ? "+33" + destination[1..] : destination;
+        return Line(BareLineId(destination ?? "")) ?? _data.lines.FirstOrDefault(l => l.e164.Contains(e164) || l.s164.Contains(destination));
+    }
 
     private static string Name(PhoneInfo line) => (line.firstname + " " + line.lastname).Trim();
 
@@ -143,7 +150,7 @@ public partial class Platform
         }
     }
 
-    private void Dial(string lineId, string destination)
+    private void Dial(string lineId, string destination, string sip = null)
     {
         PhoneInfo from = Line(lineId);
         Account faxAccount = _data.users.FirstOrDefault(u => u.data.fax == destination);
@@ -161,7 +168,7 @@ public partial class Platform
         }
 
         PhoneInfo to = FindLine(destination);
-        Leg leg = NewLeg(lineId, destination, to == null ? "" : Name(to), true, "ALERTING");
+        Leg leg = NewLeg(lineId, destination, to == null ? "" : Name(to), true, "ALERTING", sip);
         if (to != null)
         {
             Leg peer = NewLeg(to.line_id_select, from.e164.FirstOrDefault(), Name(from), false, "RINGING");
@@ -181,9 +188,9 @@ public partial class Platform
         });
     }
 
-    private Leg NewLeg(string lineId, string number, string name, bool caller, string state)
+    private Leg NewLeg(string lineId, string number, string name, bool caller, string state, string sip = null)
     {
-        Leg leg = new() { id = _nextCallId++, line = lineId, number = number, name = name, caller = caller, start = DateTime.Now };
+        Leg leg = new() { id = CallIdOn(lineId, 0), line = lineId, number = number, name = name, caller = caller, start = DateTime.Now, sip = sip };
         _data.calls.Add(leg);
         Set(leg, state);
         return leg;
@@ -202,13 +209,20 @@ public partial class Platform
         }
     }
 
-    /// <summary>Moves a call to another line: it leaves this one and rings there, or waits there when it is a park.</summary>
+    /// <summary>
+    ///     Moves a call to another line: it leaves this one and rings there as an incoming call, or waits there when it is a
+    ///     park. It keeps its id, unless it comes onto a softphone's line or another call of that line has it.
+    /// </summary>
     private void Move(Leg leg, PhoneInfo to)
     {
         EventParams left = Params(leg);
         left.state = "DISCONNECTED";
         Send(leg.line, new CallJsonEvent { type = "call", parameters = left });
+        Sip(leg, "BYE", 0);
+        leg.sip = null;
+        leg.id = CallIdOn(to.line_id_select, leg.id);
         leg.line = to.line_id_select;
+        leg.caller = false;
         Set(leg, to.function == PhoneInfo.eFunction.Park ? "HOLDING" : "RINGING");
     }
 
@@ -228,9 +242,28 @@ public partial class Platform
 
     private void Set(Leg leg, string state)
     {
+        bool answered = leg.answered;
         leg.state = state;
         leg.answered |= state == "ACTIVE";
         Send(leg.line, new CallJsonEvent { type = "call", parameters = Params(leg) });
+        SipState(leg, answered);
+    }
+
+    /// <summary>
+    ///     The id of a call coming onto a line: on a line whose softphone is registered, its rank there, the lowest free
+    ///     from 1 to 4, as the softphone numbers its calls; elsewhere the id it has, or a new one when that line has it.
+    /// </summary>
+    private ulong CallIdOn(string lineId, ulong id)
+    {
+        List<ulong> taken = _data.calls.Where(c => c.line == lineId).Select(c => c.id).ToList();
+        ulong rank = _softphones.ContainsKey(lineId) ? Enumerable.Range(1, 4).Select(r => (ulong)r).FirstOrDefault(r => !taken.Contains(r)) : 0;
+        id = rank > 0 ? rank : id;
+        while (id == 0 || taken.Contains(id))
+        {
+            id = _nextCallId++;
+        }
+
+        return id;
     }
 
     /// <summary>Ends a leg; when record is set, the call goes to the history of the line's user, a missed one with a notice.</summary>

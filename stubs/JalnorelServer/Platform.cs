@@ -9,6 +9,8 @@ using Microsoft.Extensions.Logging;
 using MQTTnet.Server;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using System.Security.Cryptography;
+using System.Text;
 using static jalnorel.WindowsApi;
 
 namespace JalnorelServer;
@@ -42,7 +44,6 @@ public class PlatformData
 public partial class Platform : IAsyncDisposable
 {
     private readonly object _lock = new();
-    private readonly Dictionary<string, Account> _tokens = new();
     private PlatformData _data;
     private WebApplication _web;
 
@@ -65,6 +66,7 @@ public partial class Platform : IAsyncDisposable
         }
 
         await platform.StartMqttAsync();
+        platform.StartSip();
         WebApplicationBuilder builder = WebApplication.CreateSlimBuilder();
         builder.WebHost.UseUrls($"http://localhost:{restPort}");
         builder.Logging.ClearProviders();
@@ -80,6 +82,7 @@ public partial class Platform : IAsyncDisposable
         await _web.DisposeAsync();
         await _mqtt.StopAsync(new MqttServerStopOptions());
         _mqtt.Dispose();
+        _sip?.Dispose();
     }
 
     private static string FullLineId(PhoneInfo line) => line.function switch
@@ -104,9 +107,7 @@ public partial class Platform : IAsyncDisposable
                     return Results.Text("Identifiant ou mot de passe incorrect", statusCode: 401);
                 }
 
-                string token = Guid.NewGuid().ToString("N");
-                _tokens[token] = account;
-                return Json(new AuthResponse { user_id = account.user_id, token = token, server = _data.server, mqtt_port = MqttPort });
+                return Json(new AuthResponse { user_id = account.user_id, token = Token(account), server = _data.server, mqtt_port = MqttPort });
             }
         });
         Route("GET", "/api/user", (a, _, _) => new { data = a.data });
@@ -177,7 +178,8 @@ public partial class Platform : IAsyncDisposable
             string auth = ctx.Request.Headers.Authorization.ToString();
             lock (_lock)
             {
-                if (!auth.StartsWith("Bearer ") || !_tokens.TryGetValue(auth["Bearer ".Length..], out Account account))
+                Account account = _data.users.FirstOrDefault(u => auth == "Bearer " + Token(u));
+                if (account == null)
                 {
                     return Results.Text("Jeton absent ou invalide", statusCode: 401);
                 }
@@ -187,6 +189,10 @@ public partial class Platform : IAsyncDisposable
             }
         });
     }
+
+    /// <summary>A user's token: his login signed with his password, so that it stays valid when the stand-in starts again.</summary>
+    private string Token(Account account) =>
+        account.login + "." + Convert.ToHexString(SHA256.HashData(Encoding.UTF8.GetBytes(_data.server + ":" + account.login + ":" + account.password)));
 
     private static IResult Json(object value) => Results.Text(JsonConvert.SerializeObject(value), "application/json");
 }

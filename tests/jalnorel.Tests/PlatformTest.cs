@@ -7,6 +7,9 @@ using MQTTnet;
 using Xunit;
 using static jalnorel.WindowsApi;
 
+// Each test starts the platform stand-in, which listens for softphones on the one port its seed names.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
 namespace jalnorel.Tests;
 
 /// <summary>

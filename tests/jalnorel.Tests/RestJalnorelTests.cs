@@ -17,7 +17,7 @@ public class RestJalnorelTests : PlatformTest
         Assert.Equal("u1", Api.WebServices.InfoAuth.response.user_id);
         Assert.Equal(("Bridevio", "bridevio"), (Api.Company, Api.ServerJalnorel));
         Assert.Equal(("1001", "0I1001", "Alice Martin"), (Api.LineInfo.line_id_select, Api.LineInfo.full_line_id_select, Api.LineInfo.firstname + " " + Api.LineInfo.lastname));
-        Assert.Equal(("+33144556601", "601"), (Api.LineInfo.e164.First(), Api.LineInfo.s164.First()));
+        Assert.Equal(("+33144556601", "6601"), (Api.LineInfo.e164.First(), Api.LineInfo.s164.First()));
         Assert.Equal("1001", Api.Mqtt.LineId);
         Assert.Equal("1002", Assert.Single(Api.GetAdministratedLinesUserInfo()).line_id_select);
         Assert.Equal("3001", Assert.Single(Api.GetAdministratedLinesGroupInfo()).line_id_select);
@@ -49,7 +49,7 @@ public class RestJalnorelTests : PlatformTest
         Assert.Equal(("1;1;0;", "1;1;0;2002", "SupWaitQ"), (button.GetParamsBis(), button.GetParams(), button.GetFunction()));
         Assert.Equal("1;1;0;2002", button.GetTitle());
         DataTty softphone = Assert.Single(user.data.Tty);
-        Assert.Equal(("CTI", "1001", "601"), (softphone.model, softphone.lineId, softphone.login));
+        Assert.Equal(("CTI", "1001", "6601"), (softphone.model, softphone.lineId, softphone.login));
     }
 
     [Fact]

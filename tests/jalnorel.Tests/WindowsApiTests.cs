@@ -71,7 +71,7 @@ public class WindowsApiTests : PlatformTest
 
         call = await BrunoCallsAsync();
         await SubscribeAsync("0W2001");
-        Api.RcDivert("1001", call.callId.ToString(), "620");
+        Api.RcDivert("1001", call.callId.ToString(), "6620");
         await NextMyCalls(CallInfo.State.DISCONNECTED);
         (CallInfo[] calls, _) = await Next(Supervised, s => s.LineId == "0W2001" && s.Calls.Any(c => c.callId == call.callId));
         Assert.Equal(CallInfo.State.RINGING, calls.Single(c => c.callId == call.callId).state);
