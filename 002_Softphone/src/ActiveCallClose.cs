@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using Softphone.Sources.Calls;
 using CallInfo = jalnorel.WindowsApi.CallInfo;
@@ -7,6 +8,28 @@ namespace softphone
 {
     public partial class ActiveCall
     {
+        private Dictionary<ulong, string> _sipRows = new Dictionary<ulong, string>();
+
+        /// <summary>
+        /// Un appel SIP en attente reste ACTIVE : ManageList lit l'attente sur le SipCall et ne refait une ligne que si
+        /// l'état change. Quand l'attente d'un appel SIP change, ou le nombre d'appels, sa ligne est oubliée pour que
+        /// ManageList la refasse (reprise, ou permutation et transfert à deux appels).
+        /// </summary>
+        public void ForgetChangedSipRows()
+        {
+            List<SipCall> calls = ManagePanel.Amsip.SipCallCollection;
+            Dictionary<ulong, string> rows = new Dictionary<ulong, string>();
+            foreach (SipCall sip in calls)
+            {
+                rows[sip.CallId] = sip.audio_isonhold + "/" + calls.Count;
+                if (_sipRows.TryGetValue(sip.CallId, out string shown) && shown != rows[sip.CallId])
+                {
+                    _activeCallList.Remove(sip.CallId);
+                }
+            }
+            _sipRows = rows;
+        }
+
         /// <summary>
         /// Raccroche l'appel du bouton : un SipCall ou un CallInfo, par amsip en mode softphone, par le CTI sinon.
         /// </summary>

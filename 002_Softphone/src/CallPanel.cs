@@ -51,6 +51,7 @@ namespace softphone
 
         public void ManageListCall(List<CallInfo> calls)
         {
+            ActiveCall.ForgetChangedSipRows();
             ActiveCall.ManageList(calls);
         }
 

@@ -66,7 +66,7 @@ namespace softphone
         public List<SupervisionData> _supervisionDataList = new List<SupervisionData>();
         private UserEntity _user;
 
-        public static Microsoft.Win32.RegistryKey registryKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64).OpenSubKey(@"Software\Bridevio\Softphone", true);
+        public static Microsoft.Win32.RegistryKey registryKey = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64).CreateSubKey(@"Software\Bridevio\Softphone", true);
         public bool showGridLines = false;
 
         const string s_user = "0I";

@@ -110,8 +110,8 @@ INSERT INTO language VALUES ('dial_redial', 'Rappeler le dernier numéro', 'Redi
 INSERT INTO language VALUES ('disable', 'Désactivé', 'Disabled');
 INSERT INTO language VALUES ('disconnect_tooltip', 'Se déconnecter', 'Log out');
 INSERT INTO language VALUES ('divert_button', 'Renvoyer', 'Divert');
-INSERT INTO language VALUES ('divert_error', 'Choisissez un contact ou saisissez un numéro', 'Choose a contact or type a number');
-INSERT INTO language VALUES ('divert_number', 'Numéro de renvoi', 'Divert number');
+INSERT INTO language VALUES ('divert_error', 'Aucun appel à renvoyer', 'No call to divert');
+INSERT INTO language VALUES ('divert_number', 'Numéro de renvoi (vide : la messagerie)', 'Divert number (empty: the voicemail)');
 INSERT INTO language VALUES ('divert_title', 'Renvoyer l''appel', 'Divert the call');
 INSERT INTO language VALUES ('edit_buttons_name', 'Nom du bouton', 'Button name');
 INSERT INTO language VALUES ('edit_buttons_number', 'Numéro', 'Number');
