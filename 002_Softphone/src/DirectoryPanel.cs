@@ -61,7 +61,7 @@ namespace softphone
         public BackgroundWorker RefreshUser { get; } = new BackgroundWorker();
 
         /// <summary>
-        /// Relit les contacts personnels, puis les affiche.
+        /// Relit les contacts personnels et l'annuaire de l'entreprise, qui tient aussi les contacts partagés, puis les affiche.
         /// </summary>
         public void RefreshListPerso()
         {
@@ -69,15 +69,19 @@ namespace softphone
             {
                 RefreshUser.RunWorkerAsync();
             }
+            if (!RefreshCompany.IsBusy)
+            {
+                RefreshCompany.RunWorkerAsync();
+            }
         }
 
         /// <summary>
-        /// Affiche les deux listes, triées par nom.
+        /// Affiche les deux listes, triées par nom ; un contact personnel partagé, que l'annuaire de l'entreprise tient aussi, une seule fois.
         /// </summary>
         private void ShowContacts()
         {
             List<Grid> rows = new List<Grid>();
-            rows.AddRange(DataContactCompanyList.Select(c => Row(c, c.firstname, c.lastname, c.company, c.mobile, c.GetTelephoneNumber())));
+            rows.AddRange(DataContactCompanyList.Where(c => c.contactId == null || !DataContactUserList.Any(u => u.contactId == c.contactId)).Select(c => Row(c, c.firstname, c.lastname, c.company, c.mobile, c.GetTelephoneNumber())));
             rows.AddRange(DataContactUserList.Select(c => Row(c, c.firstname, c.lastname, c.company, c.mobile, c.telephone)));
             _list.Clear();
             _list.Initialize(rows.OrderBy(r => (string)r.Tag, StringComparer.CurrentCultureIgnoreCase).ToList());

@@ -204,7 +204,8 @@ namespace softphone
 
         /// <summary>
         /// La fiche CRM d'un nouvel appel s'ouvre dans le navigateur, comme les autres réglages le disent
-        /// (link_activate, link_type : entrants, sortants ou les deux, link_url suivie du numéro, link_format_number : national ou international).
+        /// (link_activate, link_type : entrants, sortants ou les deux, link_url dont les tags %caller%, %called% et %callid% sont
+        /// l'appelant, l'appelé et l'id de l'appel, link_format_number : les numéros en national ou en international).
         /// </summary>
         private static void OpenSheet(CallInfo call)
         {
@@ -214,8 +215,10 @@ namespace softphone
             {
                 return;
             }
-            string number = Tools.Inst.GetDoubleRegistry("link_format_number") == 1 ? Tools.Inst.FormatNumberToE164(call.otherInfoNumber) : Tools.Inst.FormatNumberToNationalFormat(call.otherInfoNumber);
-            Process.Start(new ProcessStartInfo(url + number) { UseShellExecute = true });
+            Func<string, string> format = number => Tools.Inst.GetDoubleRegistry("link_format_number") == 1 ? Tools.Inst.FormatNumberToE164(number) : Tools.Inst.FormatNumberToNationalFormat(number);
+            string mine = format(Tools.Inst.LineInfo.e164.FirstOrDefault()), other = format(call.otherInfoNumber);
+            url = url.Replace("%caller%", call.myInfoIscaller ? mine : other).Replace("%called%", call.myInfoIscaller ? other : mine).Replace("%callid%", call.callId.ToString());
+            Process.Start(new ProcessStartInfo(url) { UseShellExecute = true });
         }
 
         private void OnLineCalls(List<CallInfo> calls)
@@ -227,7 +230,8 @@ namespace softphone
         }
 
         /// <summary>
-        /// Les appels d'une ligne supervisée, d'une file ou d'un parking : les boutons de supervision et la liste d'attente affichée les suivent.
+        /// Les appels d'une ligne supervisée, d'une file ou d'un parking : les boutons de supervision et la liste d'attente affichée
+        /// de cette ligne les suivent, sans les appels terminés.
         /// </summary>
         private void OnSupervisedCalls(CallInfo[] calls, string lineId)
         {
@@ -236,7 +240,7 @@ namespace softphone
                 _manage.DialPanel.UpdateSupervision(calls, lineId);
                 if (ManagePanel.supWaitPopUp.IsShow)
                 {
-                    ManagePanel.supWaitPopUp.Update(calls, lineId);
+                    ManagePanel.supWaitPopUp.Update(calls.Where(call => call.state != CallInfo.State.DISCONNECTED).ToArray(), lineId);
                 }
             });
         }

@@ -316,7 +316,7 @@ namespace softphone
         {
             try
             {
-                if (!string.IsNullOrWhiteSpace(line_id) && this._supervisionData != null && (this._supervisionData.function.Equals("SupWaitQ")))
+                if (line_id == _lineId && this._supervisionData != null && (this._supervisionData.function.Equals("SupWaitQ")))
                 {
                     Initialize(calls, _supervisionData.GetParamsBis(), line_id, _supervisionData);
                 }

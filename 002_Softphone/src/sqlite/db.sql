@@ -117,7 +117,7 @@ INSERT INTO language VALUES ('edit_buttons_name', 'Nom du bouton', 'Button name'
 INSERT INTO language VALUES ('edit_buttons_number', 'Numéro', 'Number');
 INSERT INTO language VALUES ('edit_contact_title', 'Modifier le contact', 'Edit the contact');
 INSERT INTO language VALUES ('enable', 'Activé', 'Enabled');
-INSERT INTO language VALUES ('example_sheet', 'Exemple : https://crm.example/fiche?numero=', 'Example: https://crm.example/sheet?number=');
+INSERT INTO language VALUES ('example_sheet', 'Exemple :', 'Example:');
 INSERT INTO language VALUES ('fax_pages', 'page(s)', 'page(s)');
 INSERT INTO language VALUES ('fax_received', 'Reçu', 'Received');
 INSERT INTO language VALUES ('fax_sent', 'Envoyé', 'Sent');
@@ -182,9 +182,9 @@ INSERT INTO language VALUES ('setting_forward_textbox_number', 'Numéro de renvo
 INSERT INTO language VALUES ('setting_forward_timeout', 'Délai (secondes)', 'Delay (seconds)');
 INSERT INTO language VALUES ('setting_forward_title', 'Renvois d''appels', 'Call forwarding');
 INSERT INTO language VALUES ('setting_link_protoc_text', 'Ouvrir les liens tel: et callto: avec le softphone', 'Open tel: and callto: links with the softphone');
-INSERT INTO language VALUES ('setting_link_text', 'Adresse de la fiche, le numéro est ajouté à la fin', 'Sheet address, the number is added at its end');
+INSERT INTO language VALUES ('setting_link_text', 'Adresse de la fiche : %caller% l''appelant, %called% l''appelé, %callid% l''id de l''appel', 'Sheet address: %caller% the caller, %called% the called, %callid% the call''s id');
 INSERT INTO language VALUES ('setting_link_title', 'Fiche CRM', 'CRM sheet');
-INSERT INTO language VALUES ('setting_open_text', 'Lancer au démarrage de Windows', 'Start with Windows');
+INSERT INTO language VALUES ('setting_open_text', 'Ne pas lancer au démarrage de Windows', 'Do not start with Windows');
 INSERT INTO language VALUES ('softphone_not_registered', 'Softphone : non connecté', 'Softphone: not connected');
 INSERT INTO language VALUES ('softphone_registered', 'Softphone : connecté', 'Softphone: connected');
 INSERT INTO language VALUES ('sort_bar_delete_all', 'Tout effacer', 'Clear all');

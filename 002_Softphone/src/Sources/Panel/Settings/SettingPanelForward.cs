@@ -1315,20 +1315,20 @@ namespace Softphone.Sources.Panel.Settings
                 }
 
                 jalnorel.WebServices.ForwardEntityFormated forwardEntityFormatedUsr = new jalnorel.WebServices.ForwardEntityFormated() { userId = "", forwardType = "usr", forwards = forwardEntity.data.usr.forwards };
-                if (!comboBoxAllIncomingCall.SelectedValue.Equals(Tools.Inst.GetStringDB(language, "setting_forward_combobox_other")))
+                if (!Equals(comboBoxAllIncomingCall.SelectedValue, Tools.Inst.GetStringDB(language, "setting_forward_combobox_other")))
                 {
                     Tools.Inst.WindowsApi.WebServices.PatchForward(forwardEntityFormatedUsr);
                 }
 
 
                 jalnorel.WebServices.ForwardEntityFormated forwardEntityFormatedNa = new jalnorel.WebServices.ForwardEntityFormated() { userId = "", forwardType = "na", forwards = forwardEntity.data.Na.forwards };
-                if (!comboBoxNoResponse.SelectedValue.Equals(Tools.Inst.GetStringDB(language, "setting_forward_combobox_other")))
+                if (!Equals(comboBoxNoResponse.SelectedValue, Tools.Inst.GetStringDB(language, "setting_forward_combobox_other")))
                 {
                     Tools.Inst.WindowsApi.WebServices.PatchForward(forwardEntityFormatedNa);
                 }
 
                 jalnorel.WebServices.ForwardEntityFormated forwardEntityFormatedBusy = new jalnorel.WebServices.ForwardEntityFormated() { userId = "", forwardType = "busy", forwards = forwardEntity.data.Busy.forwards };
-                if (!comboBoxBusy.SelectedValue.Equals(Tools.Inst.GetStringDB(language, "setting_forward_combobox_other")))
+                if (!Equals(comboBoxBusy.SelectedValue, Tools.Inst.GetStringDB(language, "setting_forward_combobox_other")))
                 {
                     Tools.Inst.WindowsApi.WebServices.PatchForward(forwardEntityFormatedBusy);
                 }

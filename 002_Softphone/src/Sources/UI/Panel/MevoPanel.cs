@@ -36,6 +36,7 @@ namespace Softphone.Sources.UI.Panel
                 Initialize((Mevo)e.Result);
             };
             _quota.GridContent.Margin = new Thickness(20, 0, 20, 10);
+            _quota.GridContent.Background = ColorEdit.Primary; // la jauge écrit ses chiffres et sa partie vide en blanc
             GridContent = new GridEdit(_quota.GridContent, _list.GridContent);
         }
 
