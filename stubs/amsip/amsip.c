@@ -101,7 +101,6 @@ typedef struct {
 
 /* A session and its call-id with the platform: call-<cid> when it was placed here, the platform's own otherwise. */
 typedef struct { int used, cid, did, onhold, muted; char callid[64], from[1024], to[1024], referto[256]; } am_session;
-typedef struct { long long due; EXOSIP_EVENT evt; } am_pending;
 
 static int initialized, network_started, next_id = 1, registration;
 static char username[256], password[256], identity[1024];
@@ -110,7 +109,7 @@ static struct sockaddr_storage proxy_addr;
 static socklen_t proxy_len;
 static long long register_due;
 static am_session sessions[MAX_SESSIONS];
-static am_pending events[MAX_EVENTS];
+static EXOSIP_EVENT events[MAX_EVENTS];
 static int nevents;
 static AM_CODEC_INFO codecs[MAX_CODECS];
 static int selected_in, selected_out;
@@ -157,23 +156,22 @@ static am_session *find_session(int cid, int did)
     return NULL;
 }
 
-static void queue_event(int delay_ms, int type, int rid, int cid, int did, am_message *request, am_message *response)
+static void queue_event(int type, int rid, int cid, int did, am_message *request, am_message *response)
 {
     if (nevents >= MAX_EVENTS) {
         message_free(request);
         message_free(response);
         return;
     }
-    am_pending *p = &events[nevents++];
-    memset(p, 0, sizeof *p);
-    p->due = am_now_ms() + delay_ms;
-    p->evt.type = type;
-    p->evt.rid = rid;
-    p->evt.cid = cid;
-    p->evt.did = did;
-    p->evt.tid = next_id++;
-    p->evt.request = request;
-    p->evt.response = response;
+    EXOSIP_EVENT *e = &events[nevents++];
+    memset(e, 0, sizeof *e);
+    e->type = type;
+    e->rid = rid;
+    e->cid = cid;
+    e->did = did;
+    e->tid = next_id++;
+    e->request = request;
+    e->response = response;
 }
 
 /* A response of the far end in a session: the session's own data, with the far end's identity. */
@@ -195,9 +193,9 @@ static void drop_events(int cid)
 {
     int kept = 0;
     for (int i = 0; i < nevents; i++) {
-        if (events[i].evt.cid == cid) {
-            message_free(events[i].evt.request);
-            message_free(events[i].evt.response);
+        if (events[i].cid == cid) {
+            message_free(events[i].request);
+            message_free(events[i].response);
         } else {
             events[kept++] = events[i];
         }
@@ -208,8 +206,8 @@ static void drop_events(int cid)
 static void clear_all(void)
 {
     for (int i = 0; i < nevents; i++) {
-        message_free(events[i].evt.request);
-        message_free(events[i].evt.response);
+        message_free(events[i].request);
+        message_free(events[i].response);
     }
     nevents = 0;
     memset(sessions, 0, sizeof sessions);
@@ -255,8 +253,8 @@ static am_session *find_callid(const char *callid)
 static void session_closed(am_session *s)
 {
     drop_events(s->cid);
-    queue_event(0, CALL_CLOSED, 0, s->cid, s->did, message_new(0, "BYE", ""), NULL);
-    queue_event(0, CALL_RELEASED, 0, s->cid, s->did, NULL, NULL);
+    queue_event(CALL_CLOSED, 0, s->cid, s->did, message_new(0, "BYE", ""), NULL);
+    queue_event(CALL_RELEASED, 0, s->cid, s->did, NULL, NULL);
     s->used = 0;
 }
 
@@ -272,7 +270,7 @@ static void platform_message(char *text)
     if (!strcmp(verb, "REGISTER")) {
         am_message *answer = message_new(code, "REGISTER", rest);
         if (answer) copy(answer->info.sip_from, identity, sizeof answer->info.sip_from), copy(answer->info.sip_to, identity, sizeof answer->info.sip_to);
-        queue_event(0, code == 200 ? REGISTRATION_SUCCESS : REGISTRATION_FAILURE, registration, 0, 0, NULL, answer);
+        queue_event(code == 200 ? REGISTRATION_SUCCESS : REGISTRATION_FAILURE, registration, 0, 0, NULL, answer);
     } else if (!strcmp(verb, "INVITE") && !s && (s = new_session())) {
         copy(s->callid, callid, sizeof s->callid);
         copy(s->from, rest, sizeof s->from);
@@ -284,11 +282,11 @@ static void platform_message(char *text)
             copy(invite->info.sip_call_id, callid, sizeof invite->info.sip_call_id);
             message_set_header(invite, "P-Asserted-Identity", rest);
         }
-        queue_event(0, CALL_INVITE, 0, s->cid, s->did, invite, NULL);
+        queue_event(CALL_INVITE, 0, s->cid, s->did, invite, NULL);
     } else if (!strcmp(verb, "INVITE") && !s) {
         send_platform("BYE %s", callid); /* busy */
     } else if (!strcmp(verb, "RESPONSE") && s) {
-        queue_event(0, code == 100 ? CALL_PROCEEDING : code < 200 ? CALL_RINGING : CALL_ANSWERED, 0, s->cid, s->did, NULL, session_response(s, code, rest));
+        queue_event(code == 100 ? CALL_PROCEEDING : code < 200 ? CALL_RINGING : CALL_ANSWERED, 0, s->cid, s->did, NULL, session_response(s, code, rest));
     } else if (!strcmp(verb, "BYE") && s) {
         session_closed(s);
     }
@@ -591,22 +589,20 @@ AM_API int am_event_get(EXOSIP_EVENT *evt)
     if (!evt) return -1;
     am_lock();
     receive_platform();
-    int found = -1;
     long long now = am_now_ms();
     /* The registration is sent again every 30 s, so that a platform that started again knows the softphone. */
     if (registration && proxy_len > 0 && now >= register_due) {
         send_platform("REGISTER %s %s", username, password);
         register_due = now + 30000;
     }
-    for (int i = 0; i < nevents && found < 0; i++)
-        if (events[i].due <= now) found = i;
-    if (found >= 0) {
-        *evt = events[found].evt;
-        memmove(&events[found], &events[found + 1], (size_t)(nevents - found - 1) * sizeof events[0]);
+    int found = nevents > 0;
+    if (found) {
+        *evt = events[0];
+        memmove(&events[0], &events[1], (size_t)(nevents - 1) * sizeof events[0]);
         nevents--;
     }
     am_unlock();
-    return found >= 0 ? 0 : -50;
+    return found ? 0 : -50;
 }
 
 AM_API int am_event_release(EXOSIP_EVENT *evt)
