@@ -177,9 +177,12 @@ namespace softphone
             if (MainWindow.ActiveCTI)
             {
 
+                SipCall target = tag as SipCall ?? ManagePanel.Amsip.SipCallCollection.FirstOrDefault(s => Equals(s.CallId, tag) || Equals(s.RemoteCallerNumber, tag));
+                bool permute = target != null && target.audio_isonhold == 1;
                 foreach (SipCall sipCall in ManagePanel.Amsip.SipCallCollection)
                 {
-                    ManagePanel.Amsip.AmsipSessionHold(sipCall);
+                    if (sipCall == target || (permute && sipCall.audio_isonhold == 0 && sipCall.state == CallState.Active))
+                        ManagePanel.Amsip.AmsipSessionHold(sipCall);
                 }
 
                 this._callPanel.Refresh(ManagePanel.MenuLeft.GetTabSelected());

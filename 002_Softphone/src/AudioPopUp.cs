@@ -166,7 +166,7 @@ namespace softphone
             textBlockError.HorizontalAlignment = HorizontalAlignment.Center;
             textBlockError.Visibility = Visibility.Hidden;
             textBlockError.TextWrapping = TextWrapping.Wrap;
-            Grid.SetRow(textBlockError, 7);
+            Grid.SetRow(textBlockError, 3);
             grid_user_info.Children.Add(textBlockError);
 
 
@@ -207,7 +207,7 @@ namespace softphone
             buttonOK.MouseLeave += new MouseEventHandler(ButtonOK_MouseLeave);
             stackPanelButton.Children.Add(buttonOK);
             grid_user_info.Children.Add(stackPanelButton);
-            Grid.SetRow(stackPanelButton, 8);
+            Grid.SetRow(stackPanelButton, 4);
 
             GridData.Children.Add(grid_form);
             GridContent.Background = System.Windows.Media.Brushes.Transparent;

@@ -1027,7 +1027,7 @@ namespace softphone
                 }
                 else if(typePopup == 2 && contactUser != null) //update contact
                 {
-                    user = contactUser;
+                    user = Newtonsoft.Json.JsonConvert.DeserializeObject<DataContactUser>(Newtonsoft.Json.JsonConvert.SerializeObject(contactUser));
                 }
                
 
@@ -1092,7 +1092,7 @@ namespace softphone
 
                 if (!textBoxWebsite.TextBox().Text.Equals(Tools.Inst.GetStringDB(Tools.table.language, "add_contact_website")))
                 {
-                    user.url = CheckValidTextBoxText("Site internet", textBoxWebsite.TextBox().Text);
+                    user.url = textBoxWebsite.TextBox().Text;
                 }
                 else
                 {
@@ -1101,7 +1101,7 @@ namespace softphone
 
                 if (!textBoxOtherInfo.TextBox().Text.Equals(Tools.Inst.GetStringDB(Tools.table.language, "add_contact_other_information")))
                 {
-                    user.description = CheckValidTextBoxText("Description", textBoxOtherInfo.TextBox().Text);
+                    user.description = textBoxOtherInfo.TextBox().Text;
                 }
                 else
                 {
@@ -1145,7 +1145,7 @@ namespace softphone
 
                 if (!textBoxAdress.TextBox().Text.Equals(Tools.Inst.GetStringDB(Tools.table.language, "add_contact_adress")))
                 {
-                    user.SetAddress(CheckValidTextBoxText("Adresse", textBoxAdress.TextBox().Text));
+                    user.SetAddress(textBoxAdress.TextBox().Text);
                 }
                 else
                 {

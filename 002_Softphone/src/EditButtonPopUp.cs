@@ -411,8 +411,8 @@ namespace softphone {
 
                 switch (combobox_action.SelectedIndex) {
                     case 0: // Do nothing
-                        break;
                     case 1: // Do nothing
+                        button.@params = "";
                         break;
                     case 2: // Supervision User
                         button.@params = "0I" + line_id;
@@ -519,6 +519,12 @@ namespace softphone {
                                 }
                             } else if (parameters.StartsWith("0M")) {
                                 combobox_action.SelectedIndex = 3;
+                                ComboBoxItem item = combobox_recipient.Items.Cast<ComboBoxItem>().FirstOrDefault(e => e.Tag != null && e.Tag.ToString().Equals(parameters["0M".Length..]));
+                                if (item != null) {
+                                    combobox_recipient.SelectedItem = item;
+                                } else {
+                                    combobox_recipient.SelectedIndex = 0;
+                                }
                             }
                             break;
                         case "SupWaitQ":

@@ -144,7 +144,7 @@ namespace softphone
             textBlockError.HorizontalAlignment = HorizontalAlignment.Center;
             textBlockError.Visibility = Visibility.Hidden;
             textBlockError.TextWrapping = TextWrapping.Wrap;
-            Grid.SetRow(textBlockError, 7);
+            Grid.SetRow(textBlockError, 3);
             grid_user_info.Children.Add(textBlockError);
 
             stackPanelButton.HorizontalAlignment = HorizontalAlignment.Right;
@@ -169,7 +169,7 @@ namespace softphone
             stackPanelButton.Children.Add(buttonCancel);
 
             grid_user_info.Children.Add(stackPanelButton);
-            Grid.SetRow(stackPanelButton, 8);
+            Grid.SetRow(stackPanelButton, 4);
 
             this.GridData.Children.Add(this.grid_form);
             GridContent.Background = Brushes.Transparent;

@@ -232,19 +232,19 @@ namespace softphone
 
         #region When transfer button is clicked
 
-        private void ButtonTransfert_Click(object sender, EventArgs e)
+        private async void ButtonTransfert_Click(object sender, EventArgs e)
         {
            
             try
             {
 
                 SetErrorMessage("", false);
-                new Thread(new ThreadStart(() => { Thread.CurrentThread.IsBackground = true;
+                await System.Threading.Tasks.Task.Run(() => {
 
                     Tools.Inst.WindowsApi.RcSSTransfer(Tools.Inst.WindowsApi.Mqtt.LineId,ManagePanel.Amsip.CurrentSipCall.CallId ,line_id);
 
 
-                })).Start();
+                });
 
                 Hide();
             }
@@ -315,13 +315,18 @@ namespace softphone
                 var lines = Tools.Inst.WindowsApi.GetAdministratedLinesUserInfo().ToList();
                 var name = "";
                 var el = lines.FirstOrDefault(e => e.line_id_select != null && e.line_id_select.ToString().EndsWith(button.GetParams().Substring("0I".Length)));
+                if (el == null)
+                {
+                    textblock_message.Text = "";
+                    return;
+                }
                 if (!string.IsNullOrWhiteSpace((el.firstname + " " + el.lastname).Trim()))
                 {
                     name += " " + (el.firstname + " " + el.lastname).Trim();
                 }
                 textblock_message.Text = "Transfert de " +
                     Tools.Inst.FormatNumberToNational(call.RemoteCallerName) + " vers " +
-                   (name.Trim() == "" ? (el.s164.First() ?? el.e164.First()) : name.Trim() + " (" + (el.s164.First() ?? el.e164.First()) + ")");
+                   (name.Trim() == "" ? (el.s164.FirstOrDefault() ?? el.e164.FirstOrDefault()) : name.Trim() + " (" + (el.s164.FirstOrDefault() ?? el.e164.FirstOrDefault()) + ")");
             }
             
 

@@ -904,20 +904,27 @@ namespace softphone
         /// <param name="label"></param>
         public async void SearchGravatar(String uri_to_image, Ellipse ellipse, TextBlock label)
         {
-            HttpClient client = new HttpClient(new HttpClientHandler() { UseDefaultCredentials = true });
-            HttpRequestMessage requestMessage = new HttpRequestMessage(HttpMethod.Head, uri_to_image);
-            HttpResponseMessage responseMessage = await client.SendAsync(requestMessage);
-            if (responseMessage.StatusCode == HttpStatusCode.OK)
+            try
             {
-                ImageBrush imageBrush = new ImageBrush();
-                ImageSource imageSource = new BitmapImage(new Uri(uri_to_image));
-                imageBrush.ImageSource = imageSource;
-
-                if (ellipse != null)
+                HttpClient client = new HttpClient(new HttpClientHandler() { UseDefaultCredentials = true });
+                HttpRequestMessage requestMessage = new HttpRequestMessage(HttpMethod.Head, uri_to_image);
+                HttpResponseMessage responseMessage = await client.SendAsync(requestMessage);
+                if (responseMessage.StatusCode == HttpStatusCode.OK)
                 {
-                    ellipse.Fill = imageBrush;
+                    ImageBrush imageBrush = new ImageBrush();
+                    ImageSource imageSource = new BitmapImage(new Uri(uri_to_image));
+                    imageBrush.ImageSource = imageSource;
+
+                    if (ellipse != null)
+                    {
+                        ellipse.Fill = imageBrush;
+                    }
+                    label.Visibility = Visibility.Collapsed;
                 }
-                label.Visibility = Visibility.Collapsed;
+            }
+            catch (Exception e)
+            {
+                Message.Error("(Tools:SearchGravatar)", e);
             }
         }
 

@@ -281,18 +281,17 @@ namespace softphone
             errorMessage.Visibility = p_visible ? Visibility.Visible : Visibility.Hidden;
         }
 
-        private void ButtonTransfert_Click(object sender, System.EventArgs e)
+        private async void ButtonTransfert_Click(object sender, System.EventArgs e)
         {
             try
             {
                 SetErrorMessage("", false);
-                Thread _thread = new Thread(() =>
+                await System.Threading.Tasks.Task.Run(() =>
                 {
-                    Thread.CurrentThread.IsBackground = true;
-                    Tools.Inst.WindowsApi.RcSSTransfer(Tools.Inst.WindowsApi.Mqtt.LineId,Amsip.CurrentSipCall.CallId, _lineId);
-                    MainWindow.ActiveCallList.RemoveAll(item => item.otherInfoNumber == Amsip.CurrentSipCall.RemoteCallerNumber);
+                    var call = Amsip.CurrentSipCall;
+                    Tools.Inst.WindowsApi.RcSSTransfer(Tools.Inst.WindowsApi.Mqtt.LineId, call.CallId, _lineId);
+                    MainWindow.ActiveCallList.RemoveAll(item => item.otherInfoNumber == call.RemoteCallerNumber);
                 });
-                _thread.Start();
                 _bookmark.Refresh();
                 if (Amsip.SipCallCollection.Count == 0)
                 {
@@ -433,6 +432,7 @@ namespace softphone
             try
             {
                 Application.Current.Dispatcher.Invoke(new System.Action(() => { _listVirtual.Clear(); }));
+                _listParkEntry.ForEach(entry => entry.Dispose());
                   _listParkEntry.Clear();
                    _listRingPopUp.Clear();
                 this._wait = _wait;

@@ -12,6 +12,10 @@ namespace softphone.Entity
 
         public string phone { get; set; }
 
+        public bookmark()
+        {
+        }
+
         public bookmark(string first, string last, string mob, string pho)
         {
             this.firstname = first;

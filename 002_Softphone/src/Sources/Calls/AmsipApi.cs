@@ -1262,7 +1262,7 @@ namespace Softphone.Sources.Calls
         public int API_am_session_start(Amsip ctx, string sip_dest, int mode)
         {
             IncomingCallRinger.StartRingback_file();
-            int i = 0;
+            int i = -1;
             if (this.initialized == 0) return -1;
             if (ctx.SipCallCollection.Count > 3)
                 return -1;
@@ -1595,7 +1595,7 @@ namespace Softphone.Sources.Calls
                         return -1;
                     }
 
-                    string body = "SIP/2.0 200 OK\\r\\n";
+                    string body = "SIP/2.0 200 OK\r\n";
                     string body_type = "message/sipfrag;version=2.0";
                     am_message_set_body(malloc_notify, Encoding.UTF8.GetBytes(body_type), Encoding.UTF8.GetBytes(body), body.Length);
 
@@ -1616,7 +1616,7 @@ namespace Softphone.Sources.Calls
                         return -1;
                     }
 
-                    string body = " <?xml version=\"1.0\" encoding=\"UTF-8\"?>\\n <presence xmlns=\"urn:ietf:params:xml:ns:pidf\"\\n       entity=\"sip:me@invalid\">\\n       <tuple id=\"123aed325aec\">\\n       <status>\\n       <basic>open</basic>\\n       </status>\\n       <contact priority=\"0.8\">sip:me@invalid</contact>\\n       <note>online</note>\\n       </tuple>\\n       </presence>";
+                    string body = " <?xml version=\"1.0\" encoding=\"UTF-8\"?>\n <presence xmlns=\"urn:ietf:params:xml:ns:pidf\"\n       entity=\"sip:me@invalid\">\n       <tuple id=\"123aed325aec\">\n       <status>\n       <basic>open</basic>\n       </status>\n       <contact priority=\"0.8\">sip:me@invalid</contact>\n       <note>online</note>\n       </tuple>\n       </presence>";
                     string body_type = "application/pidf+xml";
                     am_message_set_body(malloc_notify, Encoding.UTF8.GetBytes(body_type), Encoding.UTF8.GetBytes(body), body.Length);
 
@@ -1784,7 +1784,7 @@ namespace Softphone.Sources.Calls
                         call.state = CallState.Terminated;
                         if (call.transfer_cid > 0)
                         {
-                            string body = "SIP/2.0 408 Timeout\\r\\n";
+                            string body = "SIP/2.0 408 Timeout\r\n";
                             string body_type = "message/sipfrag;version=2.0";
                             am_session_send_notify(call.transfer_did, Encoding.UTF8.GetBytes("terminated;reason=noresource"), Encoding.UTF8.GetBytes(body_type), Encoding.UTF8.GetBytes(body), body.Length);
                             am_session_stop(call.transfer_cid, call.transfer_did, 486);
@@ -1797,7 +1797,7 @@ namespace Softphone.Sources.Calls
                         call.state = CallState.Terminated;
                         if (call.transfer_cid > 0)
                         {
-                            string body = "SIP/2.0 " + minfo.answer_code.ToString() + " " + ConvertToUTF8(minfo.reason) + "\\r\\n";
+                            string body = "SIP/2.0 " + minfo.answer_code.ToString() + " " + ConvertToUTF8(minfo.reason) + "\r\n";
                             string body_type = "message/sipfrag;version=2.0";
                             am_session_send_notify(call.transfer_did, Encoding.UTF8.GetBytes("terminated;reason=noresource"), Encoding.UTF8.GetBytes(body_type), Encoding.UTF8.GetBytes(body), body.Length);
                         }
@@ -1886,7 +1886,7 @@ namespace Softphone.Sources.Calls
 
                         if ((call.transfer_cid > 0) && (minfo.answer_code > 100))
                         {
-                            string body = "SIP/2.0 " + minfo.answer_code.ToString() + " " + ConvertToUTF8(minfo.reason) + "\\r\\n";
+                            string body = "SIP/2.0 " + minfo.answer_code.ToString() + " " + ConvertToUTF8(minfo.reason) + "\r\n";
                             string body_type = "message/sipfrag;version=2.0";
                             am_session_send_notify(call.transfer_did, Encoding.UTF8.GetBytes("active;expires=180"), Encoding.UTF8.GetBytes(body_type), Encoding.UTF8.GetBytes(body), body.Length);
                         }
@@ -1908,7 +1908,7 @@ namespace Softphone.Sources.Calls
 
                     if (call.transfer_cid > 0)
                     {
-                        string body = "SIP/2.0 " + minfo.answer_code.ToString() + " " + ConvertToUTF8(minfo.reason) + "\\r\\n";
+                        string body = "SIP/2.0 " + minfo.answer_code.ToString() + " " + ConvertToUTF8(minfo.reason) + "\r\n";
                         string body_type = "message/sipfrag;version=2.0";
                         am_session_send_notify(call.transfer_did, Encoding.UTF8.GetBytes("terminated;reason=noresource"), Encoding.UTF8.GetBytes(body_type), Encoding.UTF8.GetBytes(body), body.Length);
                         call.transfer_cid = 0;
@@ -1925,7 +1925,8 @@ namespace Softphone.Sources.Calls
                 if (new_cid > 0)
                 {
                     SipCall callnew = FindCall(ctx, new_cid);
-                    API_am_session_stop(ctx, callnew, 486);
+                    if (callnew != null)
+                        API_am_session_stop(ctx, callnew, 486);
                     call.state = CallState.Calling;
                     call.cid_status = "Call Replaced";
                     ctx.OnAmsipEventCallNewObj.Invoke(call);
@@ -2040,7 +2041,7 @@ namespace Softphone.Sources.Calls
 
                     {
 
-                        string body = "SIP/2.0 100 Trying\\r\\n";
+                        string body = "SIP/2.0 100 Trying\r\n";
                         string body_type = "message/sipfrag;version=2.0";
                         am_session_send_notify(evt.did, Encoding.UTF8.GetBytes("active;expires=180"), Encoding.UTF8.GetBytes(body_type), Encoding.UTF8.GetBytes(body), body.Length);
 

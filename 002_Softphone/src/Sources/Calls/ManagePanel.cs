@@ -165,9 +165,12 @@ public class ManagePanel
 
     public void UpdateSettingPanel()
     {
-        settingPanel = new SettingPanel(Resize, _infoPopUp);
+        _gridMain.Children.Remove(settingPanelGeneric.GridContent);
+        settingPanel = new SettingPanel(Resize, _infoPopUp) { Manage = this };
         settingPanelGeneric = new DoublePanelGeneric("tab_setting", false, MenuLeft.NameElement.setting, settingPanel);
         _gridMain.Children.Add(settingPanelGeneric.GridContent);
+        list_tab[list_tab.FindIndex(tab => tab.Name == MenuLeft.NameElement.setting)] = settingPanelGeneric.MenuLeftTab;
+        settingPanel.SetComboBoxValue();
     }
 
 
@@ -189,6 +192,7 @@ public class ManagePanel
             Amsip.MainWindow = main;
 
             /// Create popup
+            _addContactPopUp = new ContactPopUp();
             divertPopUp = new DivertPopUp(_addContactPopUp);
 
             supWaitPopUp = new SupWaitPopUp();
@@ -225,7 +229,6 @@ public class ManagePanel
             _gridMain.Children.Add(settingPanelGeneric.GridContent);
 
             /// Create popups
-            _addContactPopUp = new ContactPopUp();
             _audioPopUp = new AudioPopUp();
             _forwardPopUp = new ForwardPopUp();
 
@@ -348,6 +351,8 @@ public class ManagePanel
             Tools.Inst.ExportBookmark();
 
             /// Create number viewbox
+            grid_number.Children.OfType<Viewbox>().ToList().ForEach(grid_number.Children.Remove);
+            grid_disconnect.Children.OfType<Viewbox>().ToList().ForEach(grid_disconnect.Children.Remove);
             var viewBox = Tools.Inst.GetViewbox("number");
             viewBox.Height = 22;
             viewBox.Margin = new Thickness(0, -5, 0, 0);

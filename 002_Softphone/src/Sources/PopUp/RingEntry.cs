@@ -192,23 +192,21 @@ namespace Softphone.Sources.PopUp
         }
 
         /* change la conversation entrante en conversation actuel */
-        public void Retrieve(object tag)
+        public async void Retrieve(object tag)
         {
             CallInfo ring;
             try
             {
                 ring = (CallInfo)tag;
 
-                new Thread(new ThreadStart(() =>
+                await System.Threading.Tasks.Task.Run(() =>
                 {
-                    Thread.CurrentThread.IsBackground = true;
-
                     /** prend la conversation actuelle **/
                     Tools.Inst.WindowsApi.RcSSTransfer(lineId, ring.callId, Tools.Inst.WindowsApi.Mqtt.LineId);
 
                     Tools.Inst.WindowsApi.Mqtt.RcGetCallInfoAsync(lineId);
 
-                })).Start();
+                });
                 Tools.Inst.SetRegistry("accept_auto", false);
 
                 swpu.Hide();

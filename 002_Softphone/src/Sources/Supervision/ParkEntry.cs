@@ -116,20 +116,19 @@ namespace softphone.Sources.Supervision
             Resize();
         }
 
-        public void Retrieve(object tag)
+        public async void Retrieve(object tag)
         {
             try
             {
-                new System.Threading.Thread(new System.Threading.ThreadStart(() =>
+                await System.Threading.Tasks.Task.Run(() =>
                 {
-                    System.Threading.Thread.CurrentThread.IsBackground = true;
                     jalnorel.WindowsApi.CallInfo cinfo = (jalnorel.WindowsApi.CallInfo)tag;
 
                     Tools.Inst.WindowsApi.RcSSTransfer(lineId, cinfo.callId, Tools.Inst.WindowsApi.Mqtt.LineId);
                     Tools.Inst.SetRegistry("accept_auto", false);
 
                     Tools.Inst.WindowsApi.Mqtt.RcGetCallInfoAsync(lineId);
-                })).Start();
+                });
 
                 swpu.Hide();
             }
@@ -139,21 +138,25 @@ namespace softphone.Sources.Supervision
             }
         }
 
-        public void Push(object tag)
+        public async void Push(object tag)
         {
             jalnorel.WindowsApi.CallInfo park = (jalnorel.WindowsApi.CallInfo)tag;
 
-            new System.Threading.Thread(new System.Threading.ThreadStart(() =>
+            try
             {
-                System.Threading.Thread.CurrentThread.IsBackground = true;
+                await System.Threading.Tasks.Task.Run(() =>
+                {
+                    Tools.Inst.WindowsApi.RcSSTransfer(Tools.Inst.WindowsApi.Mqtt.LineId, Amsip.CurrentSipCall.CallId, lineId);
 
-                Tools.Inst.WindowsApi.RcSSTransfer(Tools.Inst.WindowsApi.Mqtt.LineId, Amsip.CurrentSipCall.CallId, lineId);
+                    Tools.Inst.WindowsApi.RcTransfer(lineId, Amsip.CurrentSipCall.CallId, park.callId);
+                });
 
-                Tools.Inst.WindowsApi.RcTransfer(lineId, Amsip.CurrentSipCall.CallId, park.callId);
-
-            })).Start();
-
-            swpu.Hide();
+                swpu.Hide();
+            }
+            catch (Exception ex)
+            {
+                Message.Error("(ParkEntry:Push)", ex);
+            }
         }
 
         public static string GetLineId(jalnorel.WebServices.SupervisionData button)
@@ -189,6 +192,12 @@ namespace softphone.Sources.Supervision
             {            
                 _timerCall.Stop();
             }
+        }
+
+        /// <summary>Arrête le chronomètre de l'entrée quand la liste la quitte.</summary>
+        public void Dispose()
+        {
+            _timerCall.Dispose();
         }
 
         public void Resize() {

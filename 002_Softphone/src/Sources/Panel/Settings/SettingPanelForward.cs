@@ -589,7 +589,7 @@ namespace Softphone.Sources.Panel.Settings
         {
             if (otherActivated)
             {
-                listComboNoResponse.Remove(Tools.Inst.GetStringDB(language, "setting_forward_combobox_other"));
+                listComboNoResponse.Add(Tools.Inst.GetStringDB(language, "setting_forward_combobox_other"));
                 otherActivated = false;
             }
         }
@@ -606,7 +606,7 @@ namespace Softphone.Sources.Panel.Settings
         {
             if (otherActivated)
             {
-                listComboBusy.Remove(Tools.Inst.GetStringDB(language, "setting_forward_combobox_other"));
+                listComboBusy.Add(Tools.Inst.GetStringDB(language, "setting_forward_combobox_other"));
                 otherActivated = false;
             }
         }
@@ -623,7 +623,7 @@ namespace Softphone.Sources.Panel.Settings
         {
             if (otherActivated)
             {
-                listComboAllIncomingCall.Remove(Tools.Inst.GetStringDB(language, "setting_forward_combobox_other"));
+                listComboAllIncomingCall.Add(Tools.Inst.GetStringDB(language, "setting_forward_combobox_other"));
                 otherActivated = false;
             }
         }

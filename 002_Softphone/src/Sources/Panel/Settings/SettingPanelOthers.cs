@@ -829,7 +829,7 @@ namespace Softphone.Sources.Panel.Settings
             if (checkboxOpen.IsChecked.Value)
             {
                 softphone.Tools.Inst.SetRegistry("dont_open_activate", true);
-                RegistryKey myKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+                using RegistryKey myKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 if (myKey.GetValue(softphone.Tools.OldAppName) != null)
                 {
                     myKey.DeleteValue(softphone.Tools.OldAppName);
@@ -842,7 +842,7 @@ namespace Softphone.Sources.Panel.Settings
             else
             {
                 softphone.Tools.Inst.SetRegistry("dont_open_activate", false);
-                RegistryKey myKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
+                using RegistryKey myKey = Registry.CurrentUser.OpenSubKey("SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Run", true);
                 if (myKey.GetValue(softphone.Tools.OldAppName) != null)
                 {
                     myKey.DeleteValue(softphone.Tools.OldAppName);
