@@ -27,7 +27,7 @@ public abstract class PlatformTest : IAsyncLifetime
     protected readonly int MqttPort = FreePort();
     protected Platform Platform;
 
-    protected string Server => $"localhost:{RestPort}";
+    protected string Server => $"http://localhost:{RestPort}";
 
     public async Task InitializeAsync()
     {

@@ -24,6 +24,7 @@ public class RestJalnorelTests : PlatformTest
         Assert.Equal("2001", Assert.Single(Api.GetQueueLinesRingInfo(), p => p.function == PhoneInfo.eFunction.queue).line_id_select);
         Assert.Equal("2002", Assert.Single(Api.GetQueueLinesParkInfo(), p => p.function == PhoneInfo.eFunction.Park).line_id_select);
         Assert.Equal("0W2001", Api.GetExternalId("2001"));
+        Assert.Equal(Uri.UriSchemeHttps, new RestJalnorel("localhost:5080").Server.Scheme);
     }
 
     [Fact]

@@ -33,7 +33,7 @@ public class WindowsApi
     public PhoneInfo LineInfo { get; private set; }
 
     /// <summary>
-    ///     Logs in to the platform at server ("host:port" of its REST API), loads the lines and connects the CTI.
+    ///     Logs in to the platform at server (the address of its REST API, https when it names no scheme), loads the lines and connects the CTI.
     ///     Returns the user's own line. A refused login is thrown as a WindowMessage.
     /// </summary>
     public async Task<PhoneInfo> ConnectAsync(string server, string login, string password)

@@ -227,7 +227,7 @@ INSERT INTO user_param VALUES ('count_double_call', '2');
 INSERT INTO user_param VALUES ('notification_lifetime', '8');
 INSERT INTO user_param VALUES ('refresh_mevo_history_time', '60');
 INSERT INTO user_param VALUES ('ringer_enabled', '1');
-INSERT INTO user_param VALUES ('server', 'localhost:5080');
+INSERT INTO user_param VALUES ('server', 'http://localhost:5080');
 INSERT INTO user_param VALUES ('version', '1.0.0');
 INSERT INTO user_param VALUES ('zoho_accounts_url', 'https://accounts.zoho.com/');
 INSERT INTO user_param VALUES ('zoho_api_url', 'https://www.zohoapis.com/');
