@@ -912,6 +912,7 @@ namespace softphone
                     catch(Exception ex)
                     {
                         Message.Error("(ContactSheetPerso::ButtonDelete) Exception occured when deleting  [" + contactUser.contactId + "] : ", ex);
+                        SetErrorMessage("Echec lors de la suppression du contact : " + ex.Message, true);
 
                     }
 

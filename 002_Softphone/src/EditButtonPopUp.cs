@@ -390,6 +390,10 @@ namespace softphone {
         private async void ButtonOK_Click(object sender, EventArgs e) {
             try {
                 SetErrorMessage(string.Empty, false);
+                if (combobox_action.SelectedIndex >= 2 && (combobox_recipient.SelectedItem as ComboBoxItem)?.Tag == null) {
+                    SetErrorMessage("Veuillez choisir un destinataire", true);
+                    return;
+                }
                 if (button == null) {
                     button = new jalnorel.WebServices.SupervisionData();
                 }

@@ -154,7 +154,7 @@ namespace softphone
             textBlockError.HorizontalAlignment = HorizontalAlignment.Center;
             textBlockError.Visibility = Visibility.Hidden;
             textBlockError.TextWrapping = TextWrapping.Wrap;
-            Grid.SetRow(textBlockError, 7);
+            Grid.SetRow(textBlockError, 3);
             grid_user_info.Children.Add(textBlockError);
 
             //********************
@@ -196,7 +196,7 @@ namespace softphone
             buttonOK.MouseLeave += ButtonOK_MouseLeave;
             stackPanelButton.Children.Add(buttonOK);
             grid_user_info.Children.Add(stackPanelButton);
-            Grid.SetRow(stackPanelButton, 8);
+            Grid.SetRow(stackPanelButton, 4);
             GridContent.Children.Add(grid_form);
 
             this.GridContent.Background = System.Windows.Media.Brushes.White;
@@ -283,6 +283,8 @@ namespace softphone
             SetErrorMessage(string.Empty, false);
             List<string> soundIn = Amsip.GetListSoundIn();
             List<string> soundOut = Amsip.GetListSoundOut();
+            comboBoxAudioIn.ItemsSource = soundIn;
+            comboBoxAudioOut.ItemsSource = soundOut;
             double dbIndexOut = Tools.Inst.GetDoubleRegistry("sound_out");
             if (dbIndexOut != -1)
             {
@@ -301,8 +303,6 @@ namespace softphone
             {
                 comboBoxAudioIn.SelectedIndex = soundIn.FindIndex(p => p == Amsip.GetSoundIn(-1));    // -1 : default sound device
             }
-            comboBoxAudioIn.ItemsSource = soundIn;
-            comboBoxAudioOut.ItemsSource = soundOut;
             if (IsShow == false)
             {
                 GridBackground.Visibility = Visibility.Visible;

@@ -133,7 +133,7 @@ namespace softphone
             textblock_error.TextWrapping = TextWrapping.Wrap;
 
 
-            Grid.SetRow(textblock_error, 3);
+            Grid.SetRow(textblock_error, 2);
             grid_user_info.Children.Add(textblock_error);
 
             stackpanel_button.HorizontalAlignment = HorizontalAlignment.Right;
@@ -173,7 +173,7 @@ namespace softphone
             stackpanel_button.Children.Add(buttonTransfert);
 
             grid_user_info.Children.Add(stackpanel_button);
-            Grid.SetRow(stackpanel_button, 4);
+            Grid.SetRow(stackpanel_button, 3);
 
 
             GridContent.Children.Add(grid_form);

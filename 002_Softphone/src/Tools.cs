@@ -194,7 +194,7 @@ namespace softphone
             // destroy old registery values
             try
             {
-                RegistryKey regKey = Registry.CurrentUser.OpenSubKey(OldRegistryPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
+                using RegistryKey regKey = Registry.CurrentUser.OpenSubKey(OldRegistryPath, RegistryKeyPermissionCheck.ReadWriteSubTree);
 
                 if (regKey != null)
                 {
@@ -209,12 +209,14 @@ namespace softphone
                     // Delete subkey on old registery
                     foreach (String subName in regKey.GetSubKeyNames())
                     {
-                        regKey.DeleteSubKey(subName);
+                        regKey.DeleteSubKeyTree(subName);
                     }
 
                     // Destroy old path
                     Registry.CurrentUser.DeleteSubKey(OldRegistryPath);
-                    Registry.CurrentUser.DeleteSubKey(OldParentRegistryPath);
+                    using RegistryKey oldParent = Registry.CurrentUser.OpenSubKey(OldParentRegistryPath);
+                    if (oldParent?.SubKeyCount == 0)
+                        Registry.CurrentUser.DeleteSubKey(OldParentRegistryPath);
                 }
 
                 #region From DISCONNECT - Not Auto Connect - URL Redirect
@@ -461,9 +463,9 @@ namespace softphone
         /// <param name="sql"></param>
         public void ExecuteSqlCommand(String sql)
         {
-            System.Data.SQLite.SQLiteCommand command = _db.CreateCommand();
+            using System.Data.SQLite.SQLiteCommand command = _db.CreateCommand();
             command.CommandText = sql;
-            System.Data.SQLite.SQLiteDataReader reader = command.ExecuteReader();
+            using System.Data.SQLite.SQLiteDataReader reader = command.ExecuteReader();
         }
 
         /// <summary>
@@ -474,7 +476,7 @@ namespace softphone
         /// <param name="name"></param>
         private void ExecuteSqlCommand(String sql, String data, String name)
         {
-            System.Data.SQLite.SQLiteCommand command = _db.CreateCommand();
+            using System.Data.SQLite.SQLiteCommand command = _db.CreateCommand();
             command.CommandText = sql;
             command.Parameters.AddWithValue("@data", data);
             command.Parameters.AddWithValue("@name", name);
@@ -486,9 +488,9 @@ namespace softphone
         /// </summary>
         public void GetBookmarkDB()
         {
-            System.Data.SQLite.SQLiteCommand commandBookmark = _oldBookmarks.CreateCommand();
+            using System.Data.SQLite.SQLiteCommand commandBookmark = _oldBookmarks.CreateCommand();
             commandBookmark.CommandText = "SELECT * FROM bookmark ;";
-            System.Data.SQLite.SQLiteDataReader readerBookmark = commandBookmark.ExecuteReader();
+            using System.Data.SQLite.SQLiteDataReader readerBookmark = commandBookmark.ExecuteReader();
             while (readerBookmark.Read())
             {
                 int id            = readerBookmark.GetInt32(0);
@@ -497,10 +499,10 @@ namespace softphone
 
                 SearchInDirectory(number, directory);
     
-                System.Data.SQLite.SQLiteCommand commandDataBookmark = _oldBookmarks.CreateCommand();
+                using System.Data.SQLite.SQLiteCommand commandDataBookmark = _oldBookmarks.CreateCommand();
 
                 commandDataBookmark.CommandText = "DELETE FROM bookmark WHERE id = " + id + " ; ";
-                System.Data.SQLite.SQLiteDataReader reader = commandDataBookmark.ExecuteReader();
+                using System.Data.SQLite.SQLiteDataReader reader = commandDataBookmark.ExecuteReader();
             }
         }
 
@@ -510,8 +512,7 @@ namespace softphone
         public String GetStringDB(Tools.table table, String name)
         {
             String retval = "";
-            System.Data.SQLite.SQLiteDataReader reader;
-            System.Data.SQLite.SQLiteCommand command = _db.CreateCommand();
+            using System.Data.SQLite.SQLiteCommand command = _db.CreateCommand();
             switch (table)
             {
                 case Tools.table.language:
@@ -527,7 +528,7 @@ namespace softphone
             }
             command.Parameters.AddWithValue("@name", name);
 
-            reader = command.ExecuteReader();
+            using System.Data.SQLite.SQLiteDataReader reader = command.ExecuteReader();
             while (reader.Read())
             {
                 return reader.GetString(0);
@@ -906,9 +907,9 @@ namespace softphone
         {
             try
             {
-                HttpClient client = new HttpClient(new HttpClientHandler() { UseDefaultCredentials = true });
-                HttpRequestMessage requestMessage = new HttpRequestMessage(HttpMethod.Head, uri_to_image);
-                HttpResponseMessage responseMessage = await client.SendAsync(requestMessage);
+                using HttpClient client = new HttpClient(new HttpClientHandler() { UseDefaultCredentials = true });
+                using HttpRequestMessage requestMessage = new HttpRequestMessage(HttpMethod.Head, uri_to_image);
+                using HttpResponseMessage responseMessage = await client.SendAsync(requestMessage);
                 if (responseMessage.StatusCode == HttpStatusCode.OK)
                 {
                     ImageBrush imageBrush = new ImageBrush();

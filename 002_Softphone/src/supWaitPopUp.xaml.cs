@@ -422,7 +422,7 @@ namespace softphone
                             Tools.Inst.WindowsApi.GetQueueLinesRingInfo().Where(p => p.function == PhoneInfo.eFunction.queue).ToList().FirstOrDefault(b => !string.IsNullOrWhiteSpace(b.line_id_select) && b.line_id_select.ToString().EndsWith(_supervisionData.GetParams().Substring("1;0;0;".Length))) :
                             Tools.Inst.WindowsApi.GetQueueLinesParkInfo().Where(p => p.function == PhoneInfo.eFunction.park).ToList().FirstOrDefault(b => !string.IsNullOrWhiteSpace(b.line_id_select) && b.line_id_select.ToString().EndsWith(_supervisionData.GetParams().Substring("1;1;0;".Length)));
 
-            if (!string.IsNullOrWhiteSpace(_info.firstname + " " + _info.lastname))
+            if (_info != null && !string.IsNullOrWhiteSpace(_info.firstname + " " + _info.lastname))
             {
                 _superv = _superv + " " + (_info.firstname + " " + _info.lastname).Trim();
             }
@@ -434,6 +434,7 @@ namespace softphone
                 Application.Current.Dispatcher.Invoke(new System.Action(() => { _listVirtual.Clear(); }));
                 _listParkEntry.ForEach(entry => entry.Dispose());
                   _listParkEntry.Clear();
+                _listRingPopUp.ForEach(entry => entry.Dispose());
                    _listRingPopUp.Clear();
                 this._wait = _wait;
                 this._supervisionData = _button;

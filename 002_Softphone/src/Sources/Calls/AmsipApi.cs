@@ -1261,7 +1261,6 @@ namespace Softphone.Sources.Calls
             ***********/
         public int API_am_session_start(Amsip ctx, string sip_dest, int mode)
         {
-            IncomingCallRinger.StartRingback_file();
             int i = -1;
             if (this.initialized == 0) return -1;
             if (ctx.SipCallCollection.Count > 3)
@@ -1296,6 +1295,7 @@ namespace Softphone.Sources.Calls
             {
                 return i;
             }
+            IncomingCallRinger.StartRingback_file();
 
             SipCall call = new SipCall
             {
@@ -1371,7 +1371,7 @@ namespace Softphone.Sources.Calls
             };
 
             Marshal.Copy(Encoding.UTF8.GetBytes("HELLO"), 0, T140Block.utf8_string, 5);
-            Marshal.WriteByte(T140Block.utf8_string, 6, 0x00);
+            Marshal.WriteByte(T140Block.utf8_string, 5, 0x00);
             am_session_send_dataevents(did, ref T140Block);
             Marshal.FreeHGlobal(T140Block.utf8_string);
 
@@ -1441,27 +1441,33 @@ namespace Softphone.Sources.Calls
 
                 System.Windows.Application.Current.Dispatcher.Invoke(() =>
                 {
-                    if (evt.rid > 0)
-                    { /* registration */
-                        API_process_events_rid(ctx, ref evt);
-                    }
-                    else if (evt.cid > 0)
-                    { /* call */
-                        API_process_events_cid(ctx, ref evt);
-                    }
-                    else if (evt.nid > 0)
+                    try
                     {
-                        API_process_events_nid(ctx, ref evt);
+                        if (evt.rid > 0)
+                        { /* registration */
+                            API_process_events_rid(ctx, ref evt);
+                        }
+                        else if (evt.cid > 0)
+                        { /* call */
+                            API_process_events_cid(ctx, ref evt);
+                        }
+                        else if (evt.nid > 0)
+                        {
+                            API_process_events_nid(ctx, ref evt);
+                        }
+                        else if (evt.sid > 0)
+                        {
+                            API_process_events_sid(ctx, ref evt);
+                        }
+                        else
+                        { /* event with no context */
+                            API_process_events_no_id(ctx, ref evt);
+                        }
                     }
-                    else if (evt.sid > 0)
+                    finally
                     {
-                        API_process_events_sid(ctx, ref evt);
+                        am_event_release(ref evt);
                     }
-                    else
-                    { /* event with no context */
-                        API_process_events_no_id(ctx, ref evt);
-                    }
-                    am_event_release(ref evt);
                 });
             }
             catch (Exception er)
@@ -1799,7 +1805,7 @@ namespace Softphone.Sources.Calls
                         {
                             string body = "SIP/2.0 " + minfo.answer_code.ToString() + " " + ConvertToUTF8(minfo.reason) + "\r\n";
                             string body_type = "message/sipfrag;version=2.0";
-                            am_session_send_notify(call.transfer_did, Encoding.UTF8.GetBytes("terminated;reason=noresource"), Encoding.UTF8.GetBytes(body_type), Encoding.UTF8.GetBytes(body), body.Length);
+                            am_session_send_notify(call.transfer_did, Encoding.UTF8.GetBytes("terminated;reason=noresource"), Encoding.UTF8.GetBytes(body_type), Encoding.UTF8.GetBytes(body), Encoding.UTF8.GetByteCount(body));
                         }
                     }
 
@@ -1888,7 +1894,7 @@ namespace Softphone.Sources.Calls
                         {
                             string body = "SIP/2.0 " + minfo.answer_code.ToString() + " " + ConvertToUTF8(minfo.reason) + "\r\n";
                             string body_type = "message/sipfrag;version=2.0";
-                            am_session_send_notify(call.transfer_did, Encoding.UTF8.GetBytes("active;expires=180"), Encoding.UTF8.GetBytes(body_type), Encoding.UTF8.GetBytes(body), body.Length);
+                            am_session_send_notify(call.transfer_did, Encoding.UTF8.GetBytes("active;expires=180"), Encoding.UTF8.GetBytes(body_type), Encoding.UTF8.GetBytes(body), Encoding.UTF8.GetByteCount(body));
                         }
 
                         ctx.OnAmsipEventCallInitial1xxAnswerReceivedObj.Invoke(call);
@@ -1910,7 +1916,7 @@ namespace Softphone.Sources.Calls
                     {
                         string body = "SIP/2.0 " + minfo.answer_code.ToString() + " " + ConvertToUTF8(minfo.reason) + "\r\n";
                         string body_type = "message/sipfrag;version=2.0";
-                        am_session_send_notify(call.transfer_did, Encoding.UTF8.GetBytes("terminated;reason=noresource"), Encoding.UTF8.GetBytes(body_type), Encoding.UTF8.GetBytes(body), body.Length);
+                        am_session_send_notify(call.transfer_did, Encoding.UTF8.GetBytes("terminated;reason=noresource"), Encoding.UTF8.GetBytes(body_type), Encoding.UTF8.GetBytes(body), Encoding.UTF8.GetByteCount(body));
                         call.transfer_cid = 0;
                         call.transfer_did = 0;
                     }
@@ -2008,6 +2014,7 @@ namespace Softphone.Sources.Calls
                     am_message_get_bodyinfo(evt.request, 0, ref mbodyinfo);
                     string str_content_type;
                     str_content_type = ConvertToUTF8(mbodyinfo.content_type);
+                    am_message_release_bodyinfo(ref mbodyinfo);
                     am_session_answer_request(evt.tid, evt.did, 200);
                 }
                 else if (minfonb.method == "PING")
@@ -2197,6 +2204,7 @@ namespace Softphone.Sources.Calls
             am_quit();
 
             ms_exit();
+            this.initialized = 0;
 
             return 0;
         }

@@ -488,6 +488,7 @@ public class ManagePanel
     private void Disconnect_MouseUp(object sender, MouseEventArgs e)
 #pragma warning restore CS8622 // La nullability du type de paramètre 'sender' dans 'void ManagePanel.Disconnect_MouseUp(object sender, MouseEventArgs e)' ne correspond pas au type du gestionnaire cible 'MouseButtonEventHandler'.
     {
+        dispatcher_timer.Stop();
         ((MainWindow)(Application.Current.MainWindow))!.Disconnect();
         Tools.Inst.WindowsApi = null;
         Tools.Inst.SetRegistry("from_disconnect", true);

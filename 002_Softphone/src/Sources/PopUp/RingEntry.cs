@@ -191,6 +191,12 @@ namespace Softphone.Sources.PopUp
             }
         }
 
+        /* arrête le chronomètre de l'entrée quand la liste la quitte */
+        public void Dispose()
+        {
+            timer.Dispose();
+        }
+
         /* change la conversation entrante en conversation actuel */
         public async void Retrieve(object tag)
         {

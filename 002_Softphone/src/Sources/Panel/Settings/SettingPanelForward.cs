@@ -798,7 +798,7 @@ namespace Softphone.Sources.Panel.Settings
 
                                         comboBoxAllIncomingCall.SelectedIndex = index;
 
-                                        if (comboBoxAllIncomingCall.SelectedValue.Equals(Tools.Inst.GetStringDB(language, "setting_forward_combobox_number")))
+                                        if (Equals(comboBoxAllIncomingCall.SelectedValue, Tools.Inst.GetStringDB(language, "setting_forward_combobox_number")))
                                         {
                                             string number = forwardEntity.data.usr.Forwards.First().dests.First().entity.data;
 
@@ -902,7 +902,7 @@ namespace Softphone.Sources.Panel.Settings
 
                                         comboBoxBusy.SelectedIndex = index;
 
-                                        if (comboBoxBusy.SelectedValue.Equals(Tools.Inst.GetStringDB(language, "setting_forward_combobox_number")))
+                                        if (Equals(comboBoxBusy.SelectedValue, Tools.Inst.GetStringDB(language, "setting_forward_combobox_number")))
                                         {
                                             string number = forwardEntity.data.Busy.Forwards.First().dests.First().entity.data;
 
@@ -1033,7 +1033,7 @@ namespace Softphone.Sources.Panel.Settings
                                         }
                                     }
 
-                                    if (comboBoxNoResponse.SelectedValue.Equals(Tools.Inst.GetStringDB(language, "setting_forward_combobox_number")))
+                                    if (Equals(comboBoxNoResponse.SelectedValue, Tools.Inst.GetStringDB(language, "setting_forward_combobox_number")))
                                     {
                                         string number = forwardEntity.data.Na.Forwards.First().dests.First().entity.data;
 
