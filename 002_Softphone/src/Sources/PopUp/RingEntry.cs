@@ -7,7 +7,6 @@ using softphone;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Threading;
 using System.Timers;
 using System.Windows;
 using System.Windows.Controls;
