@@ -177,7 +177,7 @@ namespace softphone
             if (MainWindow.ActiveCTI)
             {
 
-                SipCall target = tag as SipCall ?? ManagePanel.Amsip.SipCallCollection.FirstOrDefault(s => Equals(s.CallId, tag) || Equals(s.RemoteCallerNumber, tag));
+                SipCall target = ManagePanel.Amsip.SipCallCollection.FirstOrDefault(s => Equals(s.CallId, tag) || Equals(s.RemoteCallerNumber, tag));
                 bool permute = target != null && target.audio_isonhold == 1;
                 foreach (SipCall sipCall in ManagePanel.Amsip.SipCallCollection)
                 {
