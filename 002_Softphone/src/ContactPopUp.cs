@@ -1177,7 +1177,7 @@ namespace softphone
                 {
 
                     await Tools.Inst.WindowsApi.WebServices.AddContactUser(user);
-                    DirectoryPanel.DataContactUserList = Tools.Inst.WindowsApi.WebServices.GetContactUser().Data; //load data
+                    DirectoryPanel.DataContactUserList = Tools.Inst.WindowsApi.WebServices.GetContactUser().data; //load data
                 }
                 else if(this.typePopup == 2) //update contact
                 {
@@ -1185,7 +1185,7 @@ namespace softphone
                     await Tools.Inst.WindowsApi.WebServices.UpdateContactUser(user);
                     softphone.Entity.bookmark bk = new bookmark(user.firstname, user.lastname, user.mobile, user.telephone);
                     Tools.Inst.DeleteBookmarkApi(bk.id.ToString(), "perso");
-                    DirectoryPanel.DataContactUserList = Tools.Inst.WindowsApi.WebServices.GetContactUser().Data; //load data
+                    DirectoryPanel.DataContactUserList = Tools.Inst.WindowsApi.WebServices.GetContactUser().data; //load data
                     
                 }
                     

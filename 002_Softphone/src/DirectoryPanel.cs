@@ -29,9 +29,9 @@ namespace softphone
             _showButtons = showButtons;
             _contactPopUp = contactPopUp;
 
-            RefreshCompany.DoWork += (sender, e) => e.Result = Tools.Inst.WindowsApi.WebServices.GetContactCompany().datas;
+            RefreshCompany.DoWork += (sender, e) => e.Result = Tools.Inst.WindowsApi.WebServices.GetContactCompany().data;
             RefreshCompany.RunWorkerCompleted += (sender, e) => OnRefreshed(e, () => DataContactCompanyList = (List<DataContactCompany>)e.Result);
-            RefreshUser.DoWork += (sender, e) => e.Result = Tools.Inst.WindowsApi.WebServices.GetContactUser().datas;
+            RefreshUser.DoWork += (sender, e) => e.Result = Tools.Inst.WindowsApi.WebServices.GetContactUser().data;
             RefreshUser.RunWorkerCompleted += (sender, e) => OnRefreshed(e, () => DataContactUserList = (List<DataContactUser>)e.Result);
 
             _buttonAdd.HorizontalAlignment = HorizontalAlignment.Right;

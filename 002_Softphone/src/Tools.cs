@@ -874,10 +874,10 @@ namespace softphone
         {
             try
             {
-                DataContactUser datauser = Tools.Inst.WindowsApi.WebServices.GetContactUser().datas.Find(x =>
+                DataContactUser datauser = Tools.Inst.WindowsApi.WebServices.GetContactUser().data.Find(x =>
                     (x.firstname != null && x.firstname.Equals(firstname))
                     && (x.lastname != null && x.lastname.Equals(lastname)));
-                DataContactCompany datacompany = Tools.Inst.WindowsApi.WebServices.GetContactCompany().datas.Find(x =>
+                DataContactCompany datacompany = Tools.Inst.WindowsApi.WebServices.GetContactCompany().data.Find(x =>
                   (x.firstname != null && x.firstname.Equals(firstname))
                   && (x.lastname != null && x.lastname.Equals(lastname)));
                 if (datauser != null)

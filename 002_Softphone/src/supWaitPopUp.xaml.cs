@@ -419,8 +419,8 @@ namespace softphone
         private void SelectItem_DoWork(object sender, DoWorkEventArgs e)
         {
             var _info = _param == "1;0;0;" ?
-                            Tools.Inst.WindowsApi.GetQueueLinesRingInfo().Where(p => p.function == PhoneInfo.eFunction.queue).ToList().FirstOrDefault(b => !string.IsNullOrWhiteSpace(b.line_id_select) && b.line_id_select.ToString().EndsWith(_supervisionData.GetParams().Substring("1;0;0;".Length))) :
-                            Tools.Inst.WindowsApi.GetQueueLinesParkInfo().Where(p => p.function == PhoneInfo.eFunction.park).ToList().FirstOrDefault(b => !string.IsNullOrWhiteSpace(b.line_id_select) && b.line_id_select.ToString().EndsWith(_supervisionData.GetParams().Substring("1;1;0;".Length)));
+                            Tools.Inst.WindowsApi.GetQueueLinesRingInfo().Where(p => p.function == PhoneInfo.eFunction.Ring).ToList().FirstOrDefault(b => !string.IsNullOrWhiteSpace(b.line_id_select) && b.line_id_select.ToString().EndsWith(_supervisionData.GetParams().Substring("1;0;0;".Length))) :
+                            Tools.Inst.WindowsApi.GetQueueLinesParkInfo().Where(p => p.function == PhoneInfo.eFunction.Park).ToList().FirstOrDefault(b => !string.IsNullOrWhiteSpace(b.line_id_select) && b.line_id_select.ToString().EndsWith(_supervisionData.GetParams().Substring("1;1;0;".Length)));
 
             if (_info != null && !string.IsNullOrWhiteSpace(_info.firstname + " " + _info.lastname))
             {

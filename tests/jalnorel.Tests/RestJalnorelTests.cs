@@ -21,7 +21,7 @@ public class RestJalnorelTests : PlatformTest
         Assert.Equal("1001", Api.Mqtt.LineId);
         Assert.Equal("1002", Assert.Single(Api.GetAdministratedLinesUserInfo()).line_id_select);
         Assert.Equal("3001", Assert.Single(Api.GetAdministratedLinesGroupInfo()).line_id_select);
-        Assert.Equal("2001", Assert.Single(Api.GetQueueLinesRingInfo(), p => p.function == PhoneInfo.eFunction.queue).line_id_select);
+        Assert.Equal("2001", Assert.Single(Api.GetQueueLinesRingInfo(), p => p.function == PhoneInfo.eFunction.Ring).line_id_select);
         Assert.Equal("2002", Assert.Single(Api.GetQueueLinesParkInfo(), p => p.function == PhoneInfo.eFunction.Park).line_id_select);
         Assert.Equal("0W2001", Api.GetExternalId("2001"));
         Assert.Equal(Uri.UriSchemeHttps, new RestJalnorel("localhost:5080").Server.Scheme);
@@ -60,56 +60,56 @@ public class RestJalnorelTests : PlatformTest
         contact.SetAddress("  3 rue Haute ");
         await Api.WebServices.AddContactUser(contact);
 
-        DataContactUser added = Api.WebServices.GetContactUser().Data.Single(c => c.firstname == "Denis");
+        DataContactUser added = Api.WebServices.GetContactUser().data.Single(c => c.firstname == "Denis");
         Assert.False(string.IsNullOrEmpty(added.contactId));
         Assert.Equal("3 rue Haute", added.address);
-        DataContactCompany inDirectory = Api.WebServices.GetContactCompany().datas.Single(c => c.GetId() == added.contactId);
+        DataContactCompany inDirectory = Api.WebServices.GetContactCompany().data.Single(c => c.GetId() == added.contactId);
         Assert.Equal("+33612000007", inDirectory.mobile);
 
         added.lastname = "Rousseau";
         added.shared = false;
         await Api.WebServices.UpdateContactUser(added);
-        Assert.Equal("Rousseau", Api.WebServices.GetContactUser().datas.Single(c => c.contactId == added.contactId).lastname);
-        Assert.DoesNotContain(Api.WebServices.GetContactCompany().datas, c => c.GetId() == added.contactId);
+        Assert.Equal("Rousseau", Api.WebServices.GetContactUser().data.Single(c => c.contactId == added.contactId).lastname);
+        Assert.DoesNotContain(Api.WebServices.GetContactCompany().data, c => c.GetId() == added.contactId);
 
         Api.WebServices.DeleteContactUser(added.contactId);
-        Assert.DoesNotContain(Api.WebServices.GetContactUser().datas, c => c.contactId == added.contactId);
+        Assert.DoesNotContain(Api.WebServices.GetContactUser().data, c => c.contactId == added.contactId);
         Assert.Equal(HttpStatusCode.NotFound, Assert.Throws<WindowMessage>(() => Api.WebServices.DeleteContactUser(added.contactId)).Code);
     }
 
     [Fact]
     public void CompanyDirectory_GivesTheLineNumberWhenThereIsNoTelephone()
     {
-        DataContactCompany bruno = Api.WebServices.GetContactCompany().datas.Single(c => c.GetId() == "u2");
+        DataContactCompany bruno = Api.WebServices.GetContactCompany().data.Single(c => c.GetId() == "u2");
         Assert.Equal("+33144556602", bruno.GetTelephoneNumber());
     }
 
     [Fact]
     public void HistoryVoicemailAndFaxes_AreRead()
     {
-        List<DataInCall> incoming = Api.WebServices.GetIncomingCall().Datas;
+        List<DataInCall> incoming = Api.WebServices.GetIncomingCall().data;
         Assert.Equal(new[] { false, true }, incoming.Select(c => c.missed));
-        Assert.Equal(64, Assert.Single(Api.WebServices.GetOutgoingCall().Datas).duration);
+        Assert.Equal(64, Assert.Single(Api.WebServices.GetOutgoingCall().data).duration);
         Mevo mevo = Api.WebServices.GetMevo();
         Assert.Equal(20, mevo.quota);
         Assert.True(Assert.Single(mevo.messages).unread);
-        Assert.Equal(2, Assert.Single(Api.WebServices.GetIncomingFax().Datas).pages);
-        Assert.Equal("+33145000001", Assert.Single(Api.WebServices.GetOutgoingFax().Datas).number);
+        Assert.Equal(2, Assert.Single(Api.WebServices.GetIncomingFax().data).pages);
+        Assert.Equal("+33145000001", Assert.Single(Api.WebServices.GetOutgoingFax().data).number);
     }
 
     [Fact]
     public void Forwards_AreReadAndPatched()
     {
         ForwardEntity forward = Api.WebServices.GetForward();
-        Assert.Empty(forward.data.usr.Forwards);
-        Assert.Equal(20, forward.data.Na.Forwards.First().dests.First().timeout);
-        Assert.Equal("DEFAULT", (string)forward.data.Busy.Forwards.First().dests.First().entity.data);
+        Assert.Empty(forward.data.usr.forwards);
+        Assert.Equal(20, forward.data.na.forwards.First().dests.First().timeout);
+        Assert.Equal("DEFAULT", (string)forward.data.busy.forwards.First().dests.First().entity.data);
 
         DataEntity mobile = new() { type = "USER", data = new DataOfEntityStructure { dest = "GSM", id = "" } };
         List<DataForward> forwards = new() { new DataForward { dests = new List<DataDest> { new() { timeout = -1, entity = mobile } } } };
         Api.WebServices.PatchForward(new ForwardEntityFormated { userId = "", forwardType = "usr", forwards = forwards });
 
-        DataEntity read = Api.WebServices.GetForward().data.usr.Forwards.Single().dests.Single().entity;
+        DataEntity read = Api.WebServices.GetForward().data.usr.forwards.Single().dests.Single().entity;
         Assert.Equal("USER", read.type);
         Assert.Equal("GSM", (string)((JObject)read.data)["dest"]);
         WindowMessage error = Assert.Throws<WindowMessage>(() => Api.WebServices.PatchForward(new ForwardEntityFormated { forwardType = "all", forwards = forwards }));

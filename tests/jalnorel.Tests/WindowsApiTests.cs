@@ -29,7 +29,7 @@ public class WindowsApiTests : PlatformTest
 
         await Api.Mqtt.RcGetCallInfoAsync(Api.Mqtt.LineId);
         Assert.Empty(await Next(MyCalls, _ => true));
-        Assert.False(Api.WebServices.GetIncomingCall().Datas.Last().missed);
+        Assert.False(Api.WebServices.GetIncomingCall().data.Last().missed);
     }
 
     [Fact]
@@ -41,7 +41,7 @@ public class WindowsApiTests : PlatformTest
         await NextMyCalls(CallInfo.State.ACTIVE);
         Api.RcHangup("0I1001", call.callId);
         await NextMyCalls(CallInfo.State.DISCONNECTED);
-        Assert.Equal("+33612000009", Api.WebServices.GetOutgoingCall().Datas.Last().number);
+        Assert.Equal("+33612000009", Api.WebServices.GetOutgoingCall().data.Last().number);
     }
 
     [Fact]
@@ -56,7 +56,7 @@ public class WindowsApiTests : PlatformTest
         await NextMyCalls(CallInfo.State.DISCONNECTED);
         InfoInformation notice = await Next(Notices, _ => true);
         Assert.Equal(("callmissed", "+33144556602", "Bruno Petit"), (notice.typeEvent, notice.numberEvent, notice.alphaEvent));
-        Assert.True(Api.WebServices.GetIncomingCall().Datas.Last().missed);
+        Assert.True(Api.WebServices.GetIncomingCall().data.Last().missed);
     }
 
     [Fact]
@@ -83,7 +83,7 @@ public class WindowsApiTests : PlatformTest
         Api.RcDial("1002", "+33144556699");
         InfoInformation notice = await Next(Notices, _ => true);
         Assert.Equal(("fax", 1, "+33144556602"), (notice.typeEvent, notice.nbNew, notice.fromEvent));
-        Assert.Equal("+33144556602", Api.WebServices.GetIncomingFax().Datas.Last().number);
+        Assert.Equal("+33144556602", Api.WebServices.GetIncomingFax().data.Last().number);
     }
 
     [Fact]

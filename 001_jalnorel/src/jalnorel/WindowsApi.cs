@@ -100,9 +100,7 @@ public class WindowsApi
             User,
             Group,
             Ring,
-            Park,
-            queue = Ring,
-            park = Park
+            Park
         }
 
         public string line_id_select;
@@ -123,8 +121,7 @@ public class WindowsApi
             ALERTING,
             RINGING,
             ACTIVE,
-            HOLDING,
-            line_incomming = RINGING
+            HOLDING
         }
 
         public ulong callId;

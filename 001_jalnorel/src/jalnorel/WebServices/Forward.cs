@@ -1,5 +1,3 @@
-using Newtonsoft.Json;
-
 namespace jalnorel.WebServices;
 
 public class ForwardEntity
@@ -15,14 +13,11 @@ public class ForwardData
     public Usr usr;
     public Busy busy;
     public Na na;
-    [JsonIgnore] public Busy Busy => busy;
-    [JsonIgnore] public Na Na => na;
 }
 
 public class ForwardSection
 {
     public List<DataForward> forwards = new();
-    [JsonIgnore] public List<DataForward> Forwards => forwards;
 }
 
 public class Usr : ForwardSection

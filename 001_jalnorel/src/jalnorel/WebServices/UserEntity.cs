@@ -6,8 +6,7 @@ namespace jalnorel.WebServices;
 public enum StatusWebServices
 {
     ERROR,
-    SUCCESS,
-    CONNECTED = SUCCESS
+    SUCCESS
 }
 
 /// <summary>
@@ -99,7 +98,5 @@ public class SupervisionData
 /// </summary>
 public class EntityList<T>
 {
-    [JsonProperty("data")] public List<T> datas = new();
-    [JsonIgnore] public List<T> Data => datas;
-    [JsonIgnore] public List<T> Datas => datas;
+    public List<T> data = new();
 }

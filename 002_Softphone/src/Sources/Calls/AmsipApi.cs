@@ -1745,7 +1745,7 @@ namespace Softphone.Sources.Calls
                         callId = call.CallIdx,
                         otherInfoNumber = call.RemoteCallerNumber,
                         otherInfoName = call.RemoteCallerName,
-                        state = WindowsApi.CallInfo.State.line_incomming,
+                        state = WindowsApi.CallInfo.State.RINGING,
                         myInfoIscaller = false,
                         otherInfoIscaller = true
                     };

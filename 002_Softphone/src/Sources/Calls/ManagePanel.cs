@@ -499,8 +499,8 @@ public class ManagePanel
 
     private void RefreshMevoHistory_DoWork(object? sender, DoWorkEventArgs e)
     {
-        var list_incoming = Tools.Inst.WindowsApi.WebServices.GetIncomingCall().Datas;
-        var list_outgoing = Tools.Inst.WindowsApi.WebServices.GetOutgoingCall().Datas;
+        var list_incoming = Tools.Inst.WindowsApi.WebServices.GetIncomingCall().data;
+        var list_outgoing = Tools.Inst.WindowsApi.WebServices.GetOutgoingCall().data;
         var new_mevo = Tools.Inst.WindowsApi.WebServices.GetMevo();
 
         e.Result = new object[] { list_incoming, list_outgoing, new_mevo };

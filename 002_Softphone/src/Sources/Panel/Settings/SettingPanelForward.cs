@@ -718,7 +718,7 @@ namespace Softphone.Sources.Panel.Settings
 
                 jalnorel.WebServices.UserEntity user = Tools.Inst.WindowsApi.WebServices.GetUser();
                
-                    if (user.Status == jalnorel.WebServices.StatusWebServices.CONNECTED)
+                    if (user.Status == jalnorel.WebServices.StatusWebServices.SUCCESS)
                     {
                         forwardEntity = Tools.Inst.WindowsApi.WebServices.GetForward();
 
@@ -729,7 +729,7 @@ namespace Softphone.Sources.Panel.Settings
                         if (user != null && !string.IsNullOrWhiteSpace(user.data.mobile))
                             listComboAllIncomingCall.Insert(0, Tools.Inst.GetStringDB(language, "setting_forward_combobox_mobile"));
 
-                        if (forwardEntity != null && forwardEntity.data.usr != null && forwardEntity.data.usr.Forwards.Count > 0)
+                        if (forwardEntity != null && forwardEntity.data.usr != null && forwardEntity.data.usr.forwards.Count > 0)
                         {
                             //Hide "nom de contact"
                             textBlockNameAllIncomingCall.Visibility = Visibility.Collapsed;
@@ -756,7 +756,7 @@ namespace Softphone.Sources.Panel.Settings
                                 textBoxNumberAllIncomingCall.SetValue(Grid.ColumnProperty, 3);
                             }
                             //check if user want to reject incoming calls
-                            else if (forwardEntity.data.usr.Forwards.First().dests.First().entity.type.Equals("NONE"))
+                            else if (forwardEntity.data.usr.forwards.First().dests.First().entity.type.Equals("NONE"))
                             {
                                 radioButtonAllCallReject.IsChecked = true;
                                 radioButtonAllCallForwardTo.IsChecked = false;
@@ -775,7 +775,7 @@ namespace Softphone.Sources.Panel.Settings
 
                                 for (int i = 0; i < types.Count; i++)
                                 {
-                                    if (forwardEntity.data.usr.Forwards.First().dests.First().entity.type.Equals(types[i]))
+                                    if (forwardEntity.data.usr.forwards.First().dests.First().entity.type.Equals(types[i]))
                                     {
                                         index = i;
                                         if (types[i].Equals(types[4]))
@@ -800,7 +800,7 @@ namespace Softphone.Sources.Panel.Settings
 
                                         if (Equals(comboBoxAllIncomingCall.SelectedValue, Tools.Inst.GetStringDB(language, "setting_forward_combobox_number")))
                                         {
-                                            string number = forwardEntity.data.usr.Forwards.First().dests.First().entity.data;
+                                            string number = forwardEntity.data.usr.forwards.First().dests.First().entity.data;
 
                                             textBoxNumberAllIncomingCall.Text = Tools.Inst.FormatNumberToNationalFormat(number);
                                             textBoxNumberAllIncomingCall.Visibility = Visibility.Visible;
@@ -812,7 +812,7 @@ namespace Softphone.Sources.Panel.Settings
                                     }
                                     else if (index == 0)
                                     {
-                                        JObject o = forwardEntity.data.usr.Forwards.First().dests.First().entity.data;
+                                        JObject o = forwardEntity.data.usr.forwards.First().dests.First().entity.data;
 
                                         if (o != null)
                                         {
@@ -857,9 +857,9 @@ namespace Softphone.Sources.Panel.Settings
                             listComboBusy.Insert(0, Tools.Inst.GetStringDB(language, "setting_forward_combobox_mobile"));
 
                         //check if user want to reject incoming calls
-                        if (forwardEntity != null && forwardEntity.data.busy != null && forwardEntity.data.Busy.Forwards.Count > 0)
+                        if (forwardEntity != null && forwardEntity.data.busy != null && forwardEntity.data.busy.forwards.Count > 0)
                         {
-                            if (forwardEntity.data.Busy.Forwards.First().dests.First().entity.type.Equals("NONE"))
+                            if (forwardEntity.data.busy.forwards.First().dests.First().entity.type.Equals("NONE"))
                             {
                                 radioButtonBusyDoNothing.IsChecked = true;
                                 radioButtonBusyForwardTo.IsChecked = false;
@@ -878,7 +878,7 @@ namespace Softphone.Sources.Panel.Settings
 
                                 for (int i = 0; i < types.Count; i++)
                                 {
-                                    if (forwardEntity.data.Busy.Forwards.First().dests.First().entity.type.Equals(types[i]))
+                                    if (forwardEntity.data.busy.forwards.First().dests.First().entity.type.Equals(types[i]))
                                     {
                                         index = i;
                                         if (types[i].Equals(types[3]))
@@ -904,7 +904,7 @@ namespace Softphone.Sources.Panel.Settings
 
                                         if (Equals(comboBoxBusy.SelectedValue, Tools.Inst.GetStringDB(language, "setting_forward_combobox_number")))
                                         {
-                                            string number = forwardEntity.data.Busy.Forwards.First().dests.First().entity.data;
+                                            string number = forwardEntity.data.busy.forwards.First().dests.First().entity.data;
 
                                             textBoxNumberBusy.Text = Tools.Inst.FormatNumberToNationalFormat(number);
                                             textBoxNumberBusy.Visibility = Visibility.Visible;
@@ -912,7 +912,7 @@ namespace Softphone.Sources.Panel.Settings
                                     }
                                     else if (index == 0)
                                     {
-                                        JObject o = forwardEntity.data.Busy.Forwards.First().dests.First().entity.data;
+                                        JObject o = forwardEntity.data.busy.forwards.First().dests.First().entity.data;
 
                                         if (o != null)
                                         {
@@ -961,18 +961,18 @@ namespace Softphone.Sources.Panel.Settings
                         if (user != null && !string.IsNullOrWhiteSpace(user.data.mobile))
                             listComboNoResponse.Insert(0, Tools.Inst.GetStringDB(language, "setting_forward_combobox_mobile"));
 
-                        if (forwardEntity != null && forwardEntity.data.na != null && forwardEntity.data.Na.Forwards.Count > 0)
+                        if (forwardEntity != null && forwardEntity.data.na != null && forwardEntity.data.na.forwards.Count > 0)
                         {
-                            if (forwardEntity.data.Na.Forwards.First().dests.First().timeout.ToString().Equals("-1"))
+                            if (forwardEntity.data.na.forwards.First().dests.First().timeout.ToString().Equals("-1"))
                             {
                                 textBoxNoResponseTimeout.Text = "0";
                             }
                             else
                             {
-                                textBoxNoResponseTimeout.Text = forwardEntity.data.Na.Forwards.First().dests.First().timeout.ToString();
+                                textBoxNoResponseTimeout.Text = forwardEntity.data.na.forwards.First().dests.First().timeout.ToString();
                             }
                             //check if user want to reject incoming calls
-                            if (forwardEntity.data.Na.Forwards.First().dests.First().entity.type.Equals("NONE"))
+                            if (forwardEntity.data.na.forwards.First().dests.First().entity.type.Equals("NONE"))
                             {
                                 radioButtonNoResponseDoNothing.IsChecked = true;
                                 radioButtonNoResponseForwardTo.IsChecked = false;
@@ -991,7 +991,7 @@ namespace Softphone.Sources.Panel.Settings
 
                                 for (int i = 0; i < types.Count; i++)
                                 {
-                                    if (forwardEntity.data.Na.Forwards.First().dests.First().entity.type.Equals(types[i]))
+                                    if (forwardEntity.data.na.forwards.First().dests.First().entity.type.Equals(types[i]))
                                     {
                                         index = i;
                                         if (types[i].Equals(types[3]))
@@ -1013,7 +1013,7 @@ namespace Softphone.Sources.Panel.Settings
                                     }
                                     else if (index == 0)
                                     {
-                                        JObject o = forwardEntity.data.Na.Forwards.First().dests.First().entity.data;
+                                        JObject o = forwardEntity.data.na.forwards.First().dests.First().entity.data;
 
                                         if (o != null)
                                         {
@@ -1035,19 +1035,19 @@ namespace Softphone.Sources.Panel.Settings
 
                                     if (Equals(comboBoxNoResponse.SelectedValue, Tools.Inst.GetStringDB(language, "setting_forward_combobox_number")))
                                     {
-                                        string number = forwardEntity.data.Na.Forwards.First().dests.First().entity.data;
+                                        string number = forwardEntity.data.na.forwards.First().dests.First().entity.data;
 
                                         textBoxNoResponseNumber.Text = Tools.Inst.FormatNumberToNationalFormat(number);
                                         textBoxNoResponseNumber.Visibility = Visibility.Visible;
                                     }
 
-                                    if (forwardEntity.data.Na.Forwards.First().dests.First().timeout.ToString().Equals("-1"))
+                                    if (forwardEntity.data.na.forwards.First().dests.First().timeout.ToString().Equals("-1"))
                                     {
                                         textBoxNoResponseTimeout.Text = "0";
                                     }
                                     else
                                     {
-                                        textBoxNoResponseTimeout.Text = forwardEntity.data.Na.Forwards.First().dests.First().timeout.ToString();
+                                        textBoxNoResponseTimeout.Text = forwardEntity.data.na.forwards.First().dests.First().timeout.ToString();
                                     }
                                 }
                                 else
@@ -1169,52 +1169,52 @@ namespace Softphone.Sources.Panel.Settings
             forwardEntity.data.usr = new jalnorel.WebServices.Usr();
             forwardEntity.data.usr.forwards = new List<jalnorel.WebServices.DataForward>();
             forwardEntity.data.usr.forwards.Add(new jalnorel.WebServices.DataForward());
-            forwardEntity.data.usr.Forwards.First().dests = new List<jalnorel.WebServices.DataDest>();
-            forwardEntity.data.usr.Forwards.First().dests.Add(new jalnorel.WebServices.DataDest());
-            forwardEntity.data.usr.Forwards.First().dests.First().entity = new jalnorel.WebServices.DataEntity();
+            forwardEntity.data.usr.forwards.First().dests = new List<jalnorel.WebServices.DataDest>();
+            forwardEntity.data.usr.forwards.First().dests.Add(new jalnorel.WebServices.DataDest());
+            forwardEntity.data.usr.forwards.First().dests.First().entity = new jalnorel.WebServices.DataEntity();
 
             forwardEntity.data.busy = new jalnorel.WebServices.Busy();
-            forwardEntity.data.Busy.forwards = new List<jalnorel.WebServices.DataForward>();
-            forwardEntity.data.Busy.forwards.Add(new jalnorel.WebServices.DataForward());
-            forwardEntity.data.Busy.Forwards.First().dests = new List<jalnorel.WebServices.DataDest>();
-            forwardEntity.data.Busy.Forwards.First().dests.Add(new jalnorel.WebServices.DataDest());
-            forwardEntity.data.Busy.Forwards.First().dests.First().entity = new jalnorel.WebServices.DataEntity();
+            forwardEntity.data.busy.forwards = new List<jalnorel.WebServices.DataForward>();
+            forwardEntity.data.busy.forwards.Add(new jalnorel.WebServices.DataForward());
+            forwardEntity.data.busy.forwards.First().dests = new List<jalnorel.WebServices.DataDest>();
+            forwardEntity.data.busy.forwards.First().dests.Add(new jalnorel.WebServices.DataDest());
+            forwardEntity.data.busy.forwards.First().dests.First().entity = new jalnorel.WebServices.DataEntity();
 
             forwardEntity.data.na = new jalnorel.WebServices.Na();
-            forwardEntity.data.Na.forwards = new List<jalnorel.WebServices.DataForward>();
-            forwardEntity.data.Na.forwards.Add(new jalnorel.WebServices.DataForward());
-            forwardEntity.data.Na.Forwards.First().dests = new List<jalnorel.WebServices.DataDest>();
-            forwardEntity.data.Na.Forwards.First().dests.Add(new jalnorel.WebServices.DataDest());
-            forwardEntity.data.Na.Forwards.First().dests.First().entity = new jalnorel.WebServices.DataEntity();
+            forwardEntity.data.na.forwards = new List<jalnorel.WebServices.DataForward>();
+            forwardEntity.data.na.forwards.Add(new jalnorel.WebServices.DataForward());
+            forwardEntity.data.na.forwards.First().dests = new List<jalnorel.WebServices.DataDest>();
+            forwardEntity.data.na.forwards.First().dests.Add(new jalnorel.WebServices.DataDest());
+            forwardEntity.data.na.forwards.First().dests.First().entity = new jalnorel.WebServices.DataEntity();
 
             #endregion
 
             try
             {
-                forwardEntity.data.usr.Forwards.First().dests.First().timeout = -1;
+                forwardEntity.data.usr.forwards.First().dests.First().timeout = -1;
                 if (radioButtonAllCallReject.IsChecked == true)
                 {
-                    forwardEntity.data.usr.Forwards.First().dests.First().entity.type = "NONE";
-                    forwardEntity.data.usr.Forwards.First().dests.First().entity.data = "";
+                    forwardEntity.data.usr.forwards.First().dests.First().entity.type = "NONE";
+                    forwardEntity.data.usr.forwards.First().dests.First().entity.data = "";
                     textBoxNumberAllIncomingCall.Clear();
                 }
                 else
                 {
                     if (comboBoxAllIncomingCall.SelectedValue.Equals(Tools.Inst.GetStringDB(language, "setting_forward_combobox_my_phone")))
                     {
-                        forwardEntity.data.usr.Forwards.First().dests.First().entity.type = "PHONE";
-                        forwardEntity.data.usr.Forwards.First().dests.First().entity.data = "";
+                        forwardEntity.data.usr.forwards.First().dests.First().entity.type = "PHONE";
+                        forwardEntity.data.usr.forwards.First().dests.First().entity.data = "";
                     }
                     else if (comboBoxAllIncomingCall.SelectedValue.Equals(Tools.Inst.GetStringDB(language, "setting_forward_combobox_mevo")))
                     {
-                        forwardEntity.data.usr.Forwards.First().dests.First().entity.type = "MEVO";
-                        forwardEntity.data.usr.Forwards.First().dests.First().entity.data = "DEFAULT";
+                        forwardEntity.data.usr.forwards.First().dests.First().entity.type = "MEVO";
+                        forwardEntity.data.usr.forwards.First().dests.First().entity.data = "DEFAULT";
                         textBoxNumberAllIncomingCall.Clear();
                     }
                     else if (comboBoxAllIncomingCall.SelectedValue.Equals(Tools.Inst.GetStringDB(language, "setting_forward_combobox_number")))
                     {
-                        forwardEntity.data.usr.Forwards.First().dests.First().entity.type = "E164";
-                        forwardEntity.data.usr.Forwards.First().dests.First().entity.data = Tools.Inst.FormatNumberToNationalFormat(textBoxNumberAllIncomingCall.Text);
+                        forwardEntity.data.usr.forwards.First().dests.First().entity.type = "E164";
+                        forwardEntity.data.usr.forwards.First().dests.First().entity.data = Tools.Inst.FormatNumberToNationalFormat(textBoxNumberAllIncomingCall.Text);
                         textBoxNumberAllIncomingCall.Text = Tools.Inst.FormatNumberToNationalFormat(textBoxNumberAllIncomingCall.Text);
                     }
                     else if (comboBoxAllIncomingCall.SelectedValue.Equals(Tools.Inst.GetStringDB(language, "setting_forward_combobox_mobile")))
@@ -1223,15 +1223,15 @@ namespace Softphone.Sources.Panel.Settings
                         mobile.dest = "GSM";
                         mobile.id = "";
 
-                        forwardEntity.data.usr.Forwards.First().dests.First().entity.type = "USER";
-                        forwardEntity.data.usr.Forwards.First().dests.First().entity.data = mobile;
+                        forwardEntity.data.usr.forwards.First().dests.First().entity.type = "USER";
+                        forwardEntity.data.usr.forwards.First().dests.First().entity.data = mobile;
                     }
                 }
 
                 if (radioButtonBusyDoNothing.IsChecked == true)
                 {
-                    forwardEntity.data.Busy.Forwards.First().dests.First().entity.type = "NONE";
-                    forwardEntity.data.Busy.Forwards.First().dests.First().entity.data = "";
+                    forwardEntity.data.busy.forwards.First().dests.First().entity.type = "NONE";
+                    forwardEntity.data.busy.forwards.First().dests.First().entity.data = "";
                     textBoxNumberBusy.Clear();
                 }
                 else
@@ -1242,28 +1242,28 @@ namespace Softphone.Sources.Panel.Settings
                         mobile.dest = "GSM";
                         mobile.id = "";
 
-                        forwardEntity.data.Busy.Forwards.First().dests.First().entity.type = "USER";
-                        forwardEntity.data.Busy.Forwards.First().dests.First().entity.data = mobile;
+                        forwardEntity.data.busy.forwards.First().dests.First().entity.type = "USER";
+                        forwardEntity.data.busy.forwards.First().dests.First().entity.data = mobile;
                     }
                     else if (comboBoxBusy.SelectedValue.Equals(Tools.Inst.GetStringDB(language, "setting_forward_combobox_mevo")))
                     {
-                        forwardEntity.data.Busy.Forwards.First().dests.First().entity.type = "MEVO";
-                        forwardEntity.data.Busy.Forwards.First().dests.First().entity.data = "DEFAULT";
+                        forwardEntity.data.busy.forwards.First().dests.First().entity.type = "MEVO";
+                        forwardEntity.data.busy.forwards.First().dests.First().entity.data = "DEFAULT";
                         textBoxNumberBusy.Clear();
                     }
                     else if (comboBoxBusy.SelectedValue.Equals(Tools.Inst.GetStringDB(language, "setting_forward_combobox_number")))
                     {
-                        forwardEntity.data.Busy.Forwards.First().dests.First().entity.type = "E164";
-                        forwardEntity.data.Busy.Forwards.First().dests.First().entity.data = Tools.Inst.FormatNumberToNationalFormat(textBoxNumberBusy.Text);
+                        forwardEntity.data.busy.forwards.First().dests.First().entity.type = "E164";
+                        forwardEntity.data.busy.forwards.First().dests.First().entity.data = Tools.Inst.FormatNumberToNationalFormat(textBoxNumberBusy.Text);
                         textBoxNumberBusy.Text = Tools.Inst.FormatNumberToNationalFormat(textBoxNumberBusy.Text);
                     }
                 }
 
                 if (radioButtonNoResponseDoNothing.IsChecked == true)
                 {
-                    forwardEntity.data.Na.Forwards.First().dests.First().entity.type = "NONE";
-                    forwardEntity.data.Na.Forwards.First().dests.First().entity.data = "";
-                    forwardEntity.data.Na.Forwards.First().dests.First().timeout = -1;
+                    forwardEntity.data.na.forwards.First().dests.First().entity.type = "NONE";
+                    forwardEntity.data.na.forwards.First().dests.First().entity.data = "";
+                    forwardEntity.data.na.forwards.First().dests.First().timeout = -1;
                     textBoxNoResponseNumber.Clear();
                 }
                 else
@@ -1279,8 +1279,8 @@ namespace Softphone.Sources.Panel.Settings
                         jalnorel.WebServices.DataOfEntityStructure mobile = new jalnorel.WebServices.DataOfEntityStructure();
                         mobile.dest = "GSM";
                         mobile.id = "";
-                        forwardEntity.data.Na.Forwards.First().dests.First().entity.type = "USER";
-                        forwardEntity.data.Na.Forwards.First().dests.First().entity.data = mobile;
+                        forwardEntity.data.na.forwards.First().dests.First().entity.type = "USER";
+                        forwardEntity.data.na.forwards.First().dests.First().entity.data = mobile;
                     }
                     else if (comboBoxNoResponse.SelectedValue.Equals(Tools.Inst.GetStringDB(language, "setting_forward_combobox_mevo")))
                     {
@@ -1291,8 +1291,8 @@ namespace Softphone.Sources.Panel.Settings
                             return;
                         }
                         labelErrorForward.Visibility = Visibility.Hidden;
-                        forwardEntity.data.Na.Forwards.First().dests.First().entity.type = "MEVO";
-                        forwardEntity.data.Na.Forwards.First().dests.First().entity.data = "DEFAULT";
+                        forwardEntity.data.na.forwards.First().dests.First().entity.type = "MEVO";
+                        forwardEntity.data.na.forwards.First().dests.First().entity.data = "DEFAULT";
                         textBoxNoResponseNumber.Clear();
                     }
                     else if (comboBoxNoResponse.SelectedValue.Equals(Tools.Inst.GetStringDB(language, "setting_forward_combobox_number")))
@@ -1303,15 +1303,15 @@ namespace Softphone.Sources.Panel.Settings
                             return;
                         }
                         labelErrorForward.Visibility = Visibility.Hidden;
-                        forwardEntity.data.Na.Forwards.First().dests.First().entity.type = "E164";
-                        forwardEntity.data.Na.Forwards.First().dests.First().entity.data = Tools.Inst.FormatNumberToNationalFormat(textBoxNoResponseNumber.Text);
+                        forwardEntity.data.na.forwards.First().dests.First().entity.type = "E164";
+                        forwardEntity.data.na.forwards.First().dests.First().entity.data = Tools.Inst.FormatNumberToNationalFormat(textBoxNoResponseNumber.Text);
                         textBoxNoResponseNumber.Text = Tools.Inst.FormatNumberToNationalFormat(textBoxNoResponseNumber.Text);
                     }
                 }
 
                 if (radioButtonNoResponseDoNothing.IsChecked == false)
                 {
-                    forwardEntity.data.Na.Forwards.First().dests.First().timeout = int.Parse(textBoxNoResponseTimeout.Text);
+                    forwardEntity.data.na.forwards.First().dests.First().timeout = int.Parse(textBoxNoResponseTimeout.Text);
                 }
 
                 jalnorel.WebServices.ForwardEntityFormated forwardEntityFormatedUsr = new jalnorel.WebServices.ForwardEntityFormated() { userId = "", forwardType = "usr", forwards = forwardEntity.data.usr.forwards };
@@ -1321,13 +1321,13 @@ namespace Softphone.Sources.Panel.Settings
                 }
 
 
-                jalnorel.WebServices.ForwardEntityFormated forwardEntityFormatedNa = new jalnorel.WebServices.ForwardEntityFormated() { userId = "", forwardType = "na", forwards = forwardEntity.data.Na.forwards };
+                jalnorel.WebServices.ForwardEntityFormated forwardEntityFormatedNa = new jalnorel.WebServices.ForwardEntityFormated() { userId = "", forwardType = "na", forwards = forwardEntity.data.na.forwards };
                 if (!Equals(comboBoxNoResponse.SelectedValue, Tools.Inst.GetStringDB(language, "setting_forward_combobox_other")))
                 {
                     Tools.Inst.WindowsApi.WebServices.PatchForward(forwardEntityFormatedNa);
                 }
 
-                jalnorel.WebServices.ForwardEntityFormated forwardEntityFormatedBusy = new jalnorel.WebServices.ForwardEntityFormated() { userId = "", forwardType = "busy", forwards = forwardEntity.data.Busy.forwards };
+                jalnorel.WebServices.ForwardEntityFormated forwardEntityFormatedBusy = new jalnorel.WebServices.ForwardEntityFormated() { userId = "", forwardType = "busy", forwards = forwardEntity.data.busy.forwards };
                 if (!Equals(comboBoxBusy.SelectedValue, Tools.Inst.GetStringDB(language, "setting_forward_combobox_other")))
                 {
                     Tools.Inst.WindowsApi.WebServices.PatchForward(forwardEntityFormatedBusy);

@@ -31,7 +31,7 @@ namespace Softphone.Sources.UI.Panel
         public CallHistoryPanel(ContactPopUp contactPopUp)
         {
             _contactPopUp = contactPopUp;
-            RefreshWithoutMarker.DoWork += (sender, e) => e.Result = new object[] { Tools.Inst.WindowsApi.WebServices.GetIncomingCall().Datas, Tools.Inst.WindowsApi.WebServices.GetOutgoingCall().Datas };
+            RefreshWithoutMarker.DoWork += (sender, e) => e.Result = new object[] { Tools.Inst.WindowsApi.WebServices.GetIncomingCall().data, Tools.Inst.WindowsApi.WebServices.GetOutgoingCall().data };
             RefreshWithoutMarker.RunWorkerCompleted += (sender, e) =>
             {
                 if (e.Error != null)

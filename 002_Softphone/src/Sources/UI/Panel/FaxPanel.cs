@@ -22,7 +22,7 @@ namespace Softphone.Sources.UI.Panel
 
         public FaxPanel()
         {
-            RefreshNormal.DoWork += (sender, e) => e.Result = new[] { Tools.Inst.WindowsApi.WebServices.GetIncomingFax().Datas, Tools.Inst.WindowsApi.WebServices.GetOutgoingFax().Datas };
+            RefreshNormal.DoWork += (sender, e) => e.Result = new[] { Tools.Inst.WindowsApi.WebServices.GetIncomingFax().data, Tools.Inst.WindowsApi.WebServices.GetOutgoingFax().data };
             RefreshNormal.RunWorkerCompleted += (sender, e) =>
             {
                 if (e.Error != null)
