@@ -115,14 +115,14 @@ namespace softphone
         {
             this.GridContent = new System.Windows.Controls.Grid();
             this.GridContent.Visibility = System.Windows.Visibility.Collapsed;
-            System.Windows.Controls.Grid.SetRow((System.Windows.UIElement)this.GridContent, 2);
+            System.Windows.Controls.Grid.SetRow(this.GridContent, 2);
 
             this.scroll = new System.Windows.Controls.ScrollViewer();
-            System.Windows.Controls.ScrollViewer.SetVerticalScrollBarVisibility((System.Windows.DependencyObject)this.scroll, System.Windows.Controls.ScrollBarVisibility.Auto);
+            System.Windows.Controls.ScrollViewer.SetVerticalScrollBarVisibility(this.scroll, System.Windows.Controls.ScrollBarVisibility.Auto);
             this.scroll.Margin = new System.Windows.Thickness(10.0);
-            this.GridContent.Children.Add((System.Windows.UIElement)this.scroll);
+            this.GridContent.Children.Add(this.scroll);
             this.stack = new System.Windows.Controls.StackPanel();
-            this.scroll.Content = (object)this.stack;
+            this.scroll.Content = this.stack;
 
             Resize();
         }
@@ -353,11 +353,11 @@ namespace softphone
             List<ulong> lstcallid = new List<ulong>();
             foreach (KeyValuePair<ulong, Contacts> active_call in this._activeCallList)
             {
-                if (!lst_active_call.Exists((Predicate<CallInfo>)(item => (long)item.callId == (long)active_call.Key)) ||
-                    active_call.Value.ContactApp.State != lst_active_call.Find((Predicate<CallInfo>)(item => (long)item.callId == (long)active_call.Key)).state)
+                if (!lst_active_call.Exists(item => item.callId == active_call.Key) ||
+                    active_call.Value.ContactApp.State != lst_active_call.Find(item => item.callId == active_call.Key).state)
                     lstcallid.Add(active_call.Key);
             }
-            lstcallid.ForEach((Action<ulong>)(key => this._activeCallList.Remove(key)));
+            lstcallid.ForEach(key => this._activeCallList.Remove(key));
 
             for (int i = 0; i < lst_active_call.Count; i++)
             {
@@ -379,7 +379,7 @@ namespace softphone
                                 string str_time = "";
                                 if (active_call.state == CallInfo.State.HOLDING || Convert.ToBoolean(sip.audio_isonhold) == true)
                                     str_time = Tools.Inst.GetStringDB(Tools.table.language, "title_hold");
-                                else if ((long)active_call.duration != 0L)
+                                else if (active_call.duration != 0)
                                     str_time = Tools.Inst.GetTimeFormat(active_call.duration);
                                 if (MainWindow.ActiveCTI)
                                 {
@@ -389,11 +389,11 @@ namespace softphone
                       {
                         new ButtonImage("answer", new delegate_on_click(this.OnClickAnswer), sip.RemoteCallerNumber, 30),
                         new ButtonImage("close", new delegate_on_click(this.OnClickClose), sip, 30)
-                      }, (object)null, 7), str_time), new ContactNotif(dict["identifier"], active_call.otherInfoNumber, dict["mail"], new GroupButtonImage(new List<ButtonImage>()
+                      }, null, 7), str_time), new ContactNotif(dict["identifier"], active_call.otherInfoNumber, dict["mail"], new GroupButtonImage(new List<ButtonImage>()
                       {
                         new ButtonImage("answer", new delegate_on_click(this.OnClickAnswer), sip.RemoteCallerNumber, 30),
                         new ButtonImage("close", new delegate_on_click(this.OnClickClose), sip, 30)
-                      }, (object)null, 7), str_time));
+                      }, null, 7), str_time));
                                     }
                                     else if (MainWindow.ActiveCallList.Count >= 1 && MainWindow.ActiveCallList.First().state == CallInfo.State.ACTIVE)
                                     {
@@ -404,23 +404,23 @@ namespace softphone
                         {
                           new ButtonImage("retrieve", new delegate_on_click(this.OnClickHoldRetrieve), active_call.callId, 30),
                           new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30)
-                        }, (object)null, 7), str_time), new ContactNotif(dict["identifier"], active_call.otherInfoNumber, dict["mail"], new GroupButtonImage(new List<ButtonImage>()
+                        }, null, 7), str_time), new ContactNotif(dict["identifier"], active_call.otherInfoNumber, dict["mail"], new GroupButtonImage(new List<ButtonImage>()
                         {
                           new ButtonImage("retrieve", new delegate_on_click(this.OnClickHoldRetrieve), active_call.callId, 30),
                           new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30)
-                        }, (object)null, 7), str_time));
+                        }, null, 7), str_time));
                                             else
                                                 this._activeCallList[active_call.callId] = new Contacts(new ContactApp(dict["identifier"], active_call.otherInfoNumber, dict["mail"], new GroupButtonImage(new List<ButtonImage>()
                         {
                           new ButtonImage("hold", new delegate_on_click(this.OnClickHoldRetrieve), active_call.callId, 30),
                           new ButtonImage("mute", new delegate_on_click(this.OnClickMute), active_call, 30),
                           new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30)
-                        }, (object)null, 7), str_time), new ContactNotif(dict["identifier"], active_call.otherInfoNumber, dict["mail"], new GroupButtonImage(new List<ButtonImage>()
+                        }, null, 7), str_time), new ContactNotif(dict["identifier"], active_call.otherInfoNumber, dict["mail"], new GroupButtonImage(new List<ButtonImage>()
                         {
                           new ButtonImage("hold", new delegate_on_click(this.OnClickHoldRetrieve), active_call.callId, 30),
                           new ButtonImage("mute", new delegate_on_click(this.OnClickMute), active_call, 30),
                           new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30)
-                        }, (object)null, 7), str_time));
+                        }, null, 7), str_time));
                                         }
                                         else if (Convert.ToBoolean(sip.audio_isonhold) == true)
                                             this._activeCallList[active_call.callId] = new Contacts(new ContactApp(dict["identifier"], active_call.otherInfoNumber, dict["mail"], new GroupButtonImage(new List<ButtonImage>()
@@ -428,34 +428,34 @@ namespace softphone
                         new ButtonImage("permute", new delegate_on_click(this.OnClickHoldRetrieve), active_call.otherInfoNumber, 30),
                         new ButtonImage("transfer", new delegate_on_click(this.OnClickTransfer), active_call.otherInfoNumber, 30),
                         new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30)
-                      }, (object)null, 7), str_time),
+                      }, null, 7), str_time),
                         new ContactNotif(dict["identifier"], active_call.otherInfoNumber,
                         dict["mail"], new GroupButtonImage(new List<ButtonImage>()
                         {
                           new ButtonImage("permute", new delegate_on_click(this.OnClickHoldRetrieve), active_call.otherInfoNumber, 30),
                           new ButtonImage("transfer", new delegate_on_click(this.OnClickTransfer), active_call.otherInfoNumber, 30),
                           new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30)
-                        }, (object)null, 7), str_time));
+                        }, null, 7), str_time));
                                         else
                                             this._activeCallList[active_call.callId] = new Contacts(new ContactApp(dict["identifier"],
                                                 active_call.otherInfoNumber, dict["mail"], new GroupButtonImage(new List<ButtonImage>()
                       {
                         new ButtonImage("mute", new delegate_on_click(this.OnClickMute), active_call, 30),
                         new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30)
-                      }, (object)null, 7), str_time), new ContactNotif(dict["identifier"], active_call.otherInfoNumber, dict["mail"], new GroupButtonImage(new List<ButtonImage>()
+                      }, null, 7), str_time), new ContactNotif(dict["identifier"], active_call.otherInfoNumber, dict["mail"], new GroupButtonImage(new List<ButtonImage>()
                       {
                         new ButtonImage("mute", new delegate_on_click(this.OnClickMute), active_call, 30),
                         new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30)
-                      }, (object)null, 7), str_time));
+                      }, null, 7), str_time));
                                     }
                                     else
-                                        this._activeCallList[active_call.callId] = new Contacts(new ContactApp(dict["identifier"], active_call.otherInfoNumber, dict["mail"], (GroupButtonImage)new GroupButtonImageOne(new List<ButtonImage>()
+                                        this._activeCallList[active_call.callId] = new Contacts(new ContactApp(dict["identifier"], active_call.otherInfoNumber, dict["mail"], new GroupButtonImageOne(new List<ButtonImage>()
                     {
-                      new ButtonImage("close", new delegate_on_click(this.OnClickClose), (object) active_call, 30)
-                    }, (object) null, 0), str_time), new ContactNotif(dict["identifier"], active_call.otherInfoNumber, dict["mail"], (GroupButtonImage)new GroupButtonImageOne(new List<ButtonImage>()
+                      new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30)
+                    }, null, 0), str_time), new ContactNotif(dict["identifier"], active_call.otherInfoNumber, dict["mail"], new GroupButtonImageOne(new List<ButtonImage>()
                     {
-                      new ButtonImage("close", new delegate_on_click(this.OnClickClose), (object) active_call, 30)
-                    }, (object) null, 0), str_time));
+                      new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30)
+                    }, null, 0), str_time));
                                     Contacts _contactCalls = this._activeCallList[active_call.callId];
                                     sip.MinutesApp = _contactCalls.ContactApp.Minutes;
                                     sip.MinutesNotif = _contactCalls.ContactNotif.Minutes;
@@ -497,26 +497,26 @@ namespace softphone
                     }
                 }
             }
-            Application.Current.Dispatcher.Invoke((Action)(() =>
+            Application.Current.Dispatcher.Invoke(() =>
             {
                 this.stack.Children.Clear();
                 if (ActiveCall.Notification != null)
                     ActiveCall.Notification.DisplayPart.stack.Children.Clear();
-            }));
-            this._activeCallList = this._activeCallList.OrderBy<KeyValuePair<ulong, Contacts>, string>((Func<KeyValuePair<ulong, Contacts>, string>)(obj => obj.Value.ContactApp.Number)).ToDictionary<KeyValuePair<ulong, Contacts>, ulong, Contacts>((Func<KeyValuePair<ulong, Contacts>, ulong>)(obj => obj.Key), (Func<KeyValuePair<ulong, Contacts>, Contacts>)(obj => obj.Value));
-            Application.Current.Dispatcher.Invoke((Action)(() =>
+            });
+            this._activeCallList = this._activeCallList.OrderBy(obj => obj.Value.ContactApp.Number).ToDictionary(obj => obj.Key, obj => obj.Value);
+            Application.Current.Dispatcher.Invoke(() =>
             {
                 foreach (KeyValuePair<ulong, Contacts> callNotif in this._activeCallList)
                 {
-                    this.stack.Children.Add((UIElement)callNotif.Value.ContactApp.BorderBackground);
-                    ActiveCall.Notification.DisplayPart.stack.Children.Add((UIElement)callNotif.Value.ContactNotif.BorderBackground);
+                    this.stack.Children.Add(callNotif.Value.ContactApp.BorderBackground);
+                    ActiveCall.Notification.DisplayPart.stack.Children.Add(callNotif.Value.ContactNotif.BorderBackground);
                 }
 
                 if (ManagePanel.Amsip.SipCallCollection.Count == 1 && ManagePanel.Amsip.SipCallCollection.FirstOrDefault().state == 2)
                 {
                     if (this.compose == null)
                         this.compose = new ComposeButton(this._callPanel, false);
-                    this.stack.Children.Add((UIElement)this.compose.GridContent);
+                    this.stack.Children.Add(this.compose.GridContent);
                 }
                 if (ManagePanel.Amsip.SipCallCollection.Count == 2 && this.compose != null)
                 {
@@ -541,7 +541,7 @@ namespace softphone
                     }
                 }
                 this.Resize();
-            }));
+            });
             if (this._activeCallList.Count == 0)
             {
                 if (this.compose != null)
@@ -561,8 +561,8 @@ namespace softphone
             {
                 Notification = MainWindow.Notifier.ShowCustomCommandIncall(null);
                 ManagePanel.MenuLeft.SelectTab(MenuLeft.NameElement.dial);
-                MainWindow.Notifier.ClearMessages((IClearStrategy)new ClearByTag((object)"incall"));
-                MainWindow.Notifier.Notify<CustomCommandNotificationInCall>((Func<CustomCommandNotificationInCall>)(() => Notification));
+                MainWindow.Notifier.ClearMessages(new ClearByTag("incall"));
+                MainWindow.Notifier.Notify(() => Notification);
             }
         }
 
@@ -588,8 +588,8 @@ namespace softphone
                     return new GroupButtonImage(new List<ButtonImage>()
                         {
                             new ButtonImage("answer", new delegate_on_click(this.OnClickAnswer), active_call.otherInfoNumber, 30),
-                            new ButtonImage("close", new delegate_on_click(this.OnClickClose), (object) active_call, 30)
-                        }, (object)null, 7);
+                            new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30)
+                        }, null, 7);
                 if (active_call.state == CallInfo.State.ACTIVE)
                 {
                     if (MainWindow.ActiveCallList.Count < 2)
@@ -597,48 +597,48 @@ namespace softphone
                         {
                           new ButtonImage("hold", new delegate_on_click(this.OnClickHoldRetrieve), active_call.callId, 30),
                           new ButtonImage("mute", new delegate_on_click(this.OnClickMute), active_call, 30),
-                          new ButtonImage("close", new delegate_on_click(this.OnClickClose), (object) active_call, 30)
-                        }, (object)null, 7);
+                          new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30)
+                        }, null, 7);
                     return new GroupButtonImage(new List<ButtonImage>()
                         {
                           new ButtonImage("mute", new delegate_on_click(this.OnClickMute), active_call, 30),
-                          new ButtonImage("close", new delegate_on_click(this.OnClickClose), (object) active_call, 30)
-                        }, (object)null, 7);
+                          new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30)
+                        }, null, 7);
                 }
                 if (active_call.state == CallInfo.State.DIALING || active_call.state == CallInfo.State.ALERTING)
-                    return (GroupButtonImage)new GroupButtonImageOne(new List<ButtonImage>()
+                    return new GroupButtonImageOne(new List<ButtonImage>()
                     {
-                      new ButtonImage("close", new delegate_on_click(this.OnClickClose), (object) active_call, 30)
-                    }, (object)null, 0);
-                return (GroupButtonImage)null;
+                      new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30)
+                    }, null, 0);
+                return null;
             }
             if (active_call.state == CallInfo.State.RINGING)
                 return new GroupButtonImage(new List<ButtonImage>()
                     {
                         new ButtonImage("answer", new delegate_on_click(this.OnClickAnswer), active_call.otherInfoNumber, 30),
-                        new ButtonImage("close", new delegate_on_click(this.OnClickClose), (object) active_call, 30),
+                        new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30),
                         new ButtonImage("divert", new delegate_on_click(this.OnClickDivert), active_call.callId, 30)
-                    }, (object)null, 7);
+                    }, null, 7);
             if (active_call.state == CallInfo.State.ACTIVE)
                 return new GroupButtonImage(new List<ButtonImage>()
                         {
                           new ButtonImage("permute", new delegate_on_click(this.OnClickHoldRetrieve), active_call.callId, 30),
-                          new ButtonImage("close", new delegate_on_click(this.OnClickClose), (object) active_call, 30),
+                          new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30),
                           new ButtonImage("transfer", this.on_click_transfer, active_call.otherInfoNumber, 30)
-                        }, (object)null, 7);
+                        }, null, 7);
             if (active_call.state == CallInfo.State.DIALING || active_call.state == CallInfo.State.ALERTING)
                 return new GroupButtonImage(new List<ButtonImage>()
                     {
-                      new ButtonImage("close", new delegate_on_click(this.OnClickClose), (object) active_call, 30),
+                      new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30),
                         new ButtonImage("divert", new delegate_on_click(this.OnClickDivert), active_call.callId, 30)
-                    }, (object)null, 7);
+                    }, null, 7);
             if (active_call.state == CallInfo.State.HOLDING)
                 return new GroupButtonImage(new List<ButtonImage>()
                     {
                       new ButtonImage("retrieve", new delegate_on_click(this.OnClickRetrieve), active_call.callId, 30),
-                      new ButtonImage("close", new delegate_on_click(this.OnClickClose), (object) active_call, 30)
-                    }, (object)null, 7);
-            return (GroupButtonImage)null;
+                      new ButtonImage("close", new delegate_on_click(this.OnClickClose), active_call, 30)
+                    }, null, 7);
+            return null;
         }
 
         private class ComposeButton
@@ -692,7 +692,7 @@ namespace softphone
                 this.stack.VerticalAlignment = VerticalAlignment.Center;
                 this.stack.HorizontalAlignment = HorizontalAlignment.Center;
                 this.stack.Orientation = Orientation.Horizontal;
-                this.border.Child = (UIElement)this.stack;
+                this.border.Child = this.stack;
                 if (isActivated)
                     this.SetActiveButton();
                 else
@@ -727,12 +727,12 @@ namespace softphone
 
             public void SetActiveButton()
             {
-                this.border.Background = (Brush)UIElementEdit.ColorEdit.Black;
+                this.border.Background = UIElementEdit.ColorEdit.Black;
                 this.stack.Children.Clear();
-                this.stack.Children.Add((UIElement)new TextBlock()
+                this.stack.Children.Add(new TextBlock()
                 {
                     FontSize = 13.0,
-                    Foreground = (Brush)Brushes.White,
+                    Foreground = Brushes.White,
                     FontWeight = FontWeights.Medium,
                     VerticalAlignment = VerticalAlignment.Center,
                     Cursor = Cursors.Hand,
@@ -742,14 +742,14 @@ namespace softphone
 
             public void SetInactiveButton()
             {
-                this.border.Background = (Brush)UIElementEdit.ColorEdit.Anthracite;
+                this.border.Background = UIElementEdit.ColorEdit.Anthracite;
                 this.stack.Children.Clear();
                 this.callPanel.DialCall.ClearTextBoxDial();
                 Viewbox viewbox = Tools.Inst.GetViewbox("addcall");
                 viewbox.Height = 32.0;
-                this.stack.Children.Add((UIElement)viewbox);
+                this.stack.Children.Add(viewbox);
                 this.stack.Margin = new Thickness(10.0, 0.0, 10.0, 0.0);
-                this.stack.Children.Add((UIElement)new TextBlock()
+                this.stack.Children.Add(new TextBlock()
                 {
                     FontSize = 13.0,
                     FontWeight = FontWeights.Medium,
