@@ -129,10 +129,8 @@ namespace softphone
                 Message.Debug(String.Format("\t-- "));
             }
 
-            foreach (WindowsApi.CallInfo call_Info in calls_Info)
+            foreach (WindowsApi.CallInfo callInfo in calls_Info)
             {
-                WindowsApi.CallInfo callInfo = call_Info;
-
                 Message.Debug("\t[" + i++ + "] ->  callId [" + callInfo.callId + "]");
             }
         }
