@@ -25,7 +25,7 @@ namespace softphone
     public partial class ActiveCall
     {
         private System.Windows.Controls.Grid _gridContent;
-        private PopUpGeneric2 divertPopUp;
+        private PopUpGeneric divertPopUp;
         private Softphone.Sources.UI.Elements.delegate_on_click on_click_transfer;
         private Softphone.Sources.Calls.ManagePanel manage;
         private CallPanel _callPanel;
@@ -103,7 +103,7 @@ namespace softphone
             }
         }
 
-        public ActiveCall(PopUpGeneric2 divert_popup, Softphone.Sources.UI.Elements.delegate_on_click _on_click_transfer)
+        public ActiveCall(PopUpGeneric divert_popup, Softphone.Sources.UI.Elements.delegate_on_click _on_click_transfer)
         {
             this.on_click_transfer = _on_click_transfer;
             this.divertPopUp = divert_popup;

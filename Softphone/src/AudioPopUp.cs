@@ -16,7 +16,7 @@ using System.Threading;
 
 namespace softphone
 {
-    public class AudioPopUp : PopUpGeneric2
+    public class AudioPopUp : PopUpGeneric
     {
         WindowMessage Message = new WindowMessage(log4net.LogManager.GetLogger(typeof(AudioPopUp)));
         private Grid grid_form;

@@ -16,7 +16,7 @@ using softphone.UIElementEdit;
 namespace softphone
 {
 
-    public class ContactPopUp:PopUpGeneric2
+    public class ContactPopUp:PopUpGeneric
     {
         public RefreshContact? refreshFunction;
         public delegate void RefreshContact(); 

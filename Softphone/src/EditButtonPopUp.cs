@@ -15,7 +15,7 @@ using System.Windows.Media;
 using softphone.UIElementEdit;
 
 namespace softphone {
-    public class EditButtonPopUp : PopUpGeneric2 {
+    public class EditButtonPopUp : PopUpGeneric {
         private readonly jalnorel.WindowMessage Message = new jalnorel.WindowMessage(LogManager.GetLogger(typeof(EditButtonPopUp)));
         private Grid grid_form;
         private Grid gridUser;

@@ -13,7 +13,7 @@ using static Softphone.Sources.Calls.ManagePanel;
 
 namespace softphone
 {
-    class ForwardPopUp : PopUpGeneric2
+    class ForwardPopUp : PopUpGeneric
     {
         // objets graphiques
         //------------------

@@ -11,7 +11,7 @@ namespace softphone
     /// <summary>
     /// Class de la popup d'informations sur les balises dynamique de la création de contact.
     /// </summary>
-    public class InformationPopUp : PopUpGeneric2
+    public class InformationPopUp : PopUpGeneric
     {
         #region Variables
 

@@ -11,7 +11,7 @@ namespace softphone
     /// <summary>
     /// Class de la popup de perte de connexion.
     /// </summary>
-    public class LostConnectionPopUp : PopUpGeneric2
+    public class LostConnectionPopUp : PopUpGeneric
     {
         #region Variables
 

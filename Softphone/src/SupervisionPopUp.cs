@@ -12,7 +12,7 @@ using softphone.Sources.Supervision;
 namespace softphone
 {
 
-  public class SupervisionPopUp : PopUpGeneric2
+  public class SupervisionPopUp : PopUpGeneric
     {
         private Grid grid_form;
         private Grid grid_user_info;

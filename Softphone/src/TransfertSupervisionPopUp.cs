@@ -5,7 +5,7 @@ namespace softphone
     /// <summary>
     /// Popup de transfert vers une ligne supervisée, posée sur la fenêtre principale comme les autres popups.
     /// </summary>
-    public class TransfertSupervisionPopUp : PopUpGeneric2
+    public class TransfertSupervisionPopUp : PopUpGeneric
     {
         public TransfertSupervisionPopUp()
         {

@@ -20,7 +20,7 @@ using Softphone.Sources.PopUp;
 
 namespace softphone
 {
-    public class SupWaitPopUp : PopUpGeneric2
+    public class SupWaitPopUp : PopUpGeneric
     {
         private Grid _gridForm;
         private Grid _gridUserInfo;

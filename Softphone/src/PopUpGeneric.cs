@@ -7,9 +7,9 @@ namespace softphone
     /// <summary>
     /// Base des popups : un fond qui couvre la fenêtre (GridBackground), le cadre centré (GridContent) et son contenu (GridData).
     /// </summary>
-    public class PopUpGeneric2
+    public class PopUpGeneric
     {
-        public PopUpGeneric2()
+        public PopUpGeneric()
         {
             GridData = new Grid();
             GridContent = new Grid { HorizontalAlignment = HorizontalAlignment.Center, VerticalAlignment = VerticalAlignment.Center };
