@@ -665,29 +665,25 @@ namespace Softphone.Sources.Calls
         public int API_am_option_find_in_sound_card(ref AM_SNDCARD sndcard)
         {
             if (initialized == 0) return -1;
-            int i = am_option_find_in_sound_card(ref sndcard);
-            return i;
+            return am_option_find_in_sound_card(ref sndcard);
         }
 
         public int API_am_option_find_out_sound_card(ref AM_SNDCARD sndcard)
         {
             if (initialized == 0) return -1;
-            int i = am_option_find_out_sound_card(ref sndcard);
-            return i;
+            return am_option_find_out_sound_card(ref sndcard);
         }
 
         public int API_am_option_find_camera(ref AM_CAMERA camera)
         {
             if (initialized == 0) return -1;
-            int i = am_option_find_camera(ref camera);
-            return i;
+            return am_option_find_camera(ref camera);
         }
 
         public int API_am_reset()
         {
             string version = softphone.Tools.Inst.GetStringDB(softphone.Tools.table.user_param, "version");
-            int i = am_reset(Encoding.UTF8.GetBytes(softphone.Tools.AppName + "Win/" + version), debug_level);
-            return i;
+            return am_reset(Encoding.UTF8.GetBytes(softphone.Tools.AppName + "Win/" + version), debug_level);
         }
 
         public int API_am_init(
@@ -1054,9 +1050,7 @@ namespace Softphone.Sources.Calls
         """""""""""""""""""""""""""""""""""""""""""""""""" */
         public int API_am_session_send_rtp_dtmf(Amsip ctx, SipCall call, char dtmf)
         {
-            int i = 0;
-            i = am_session_send_rtp_dtmf(call.did, dtmf);
-            return i;
+            return am_session_send_rtp_dtmf(call.did, dtmf);
         }
 
         public int API_am_session_refer_out_of_call(string dest_to, string refer_to)
@@ -1343,23 +1337,17 @@ namespace Softphone.Sources.Calls
 
         public int API_am_session_get_audio_bandwidth(int did, ref AM_BANDWIDTH_STATS audio_stats)
         {
-            int i;
-            i = am_session_get_audio_bandwidth(did, ref audio_stats);
-            return i;
+            return am_session_get_audio_bandwidth(did, ref audio_stats);
         }
 
         public int API_am_session_get_video_bandwidth(int did, ref AM_BANDWIDTH_STATS video_stats)
         {
-            int i;
-            i = am_session_get_video_bandwidth(did, ref video_stats);
-            return i;
+            return am_session_get_video_bandwidth(did, ref video_stats);
         }
 
         public int API_am_session_get_screensharing_bandwidth(int did, ref AM_BANDWIDTH_STATS video_stats)
         {
-            int i;
-            i = am_session_get_screensharing_bandwidth(did, ref video_stats);
-            return i;
+            return am_session_get_screensharing_bandwidth(did, ref video_stats);
         }
 
         public int API_am_session_get_dataevents_bandwidth(int did, ref AM_BANDWIDTH_STATS video_stats)
@@ -1375,8 +1363,7 @@ namespace Softphone.Sources.Calls
             am_session_send_dataevents(did, ref T140Block);
             Marshal.FreeHGlobal(T140Block.utf8_string);
 
-            int i = am_session_get_dataevents_bandwidth(did, ref video_stats);
-            return i;
+            return am_session_get_dataevents_bandwidth(did, ref video_stats);
         }
 
 
