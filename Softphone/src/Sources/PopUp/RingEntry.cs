@@ -102,7 +102,7 @@ namespace Softphone.Sources.PopUp
             // Duree de la conversation
             textTimer = new TextBlock
             {
-                Text = Tools.Inst.GetTimeFormat((long)msg.duration),
+                Text = Tools.Inst.GetTimeFormat(msg.duration),
                 TextWrapping = TextWrapping.Wrap,
                 HorizontalAlignment = HorizontalAlignment.Center,
                 VerticalAlignment = VerticalAlignment.Center,
@@ -112,7 +112,7 @@ namespace Softphone.Sources.PopUp
             _gridContent.Children.Add(textTimer);
 
             /** Duree en seconde **/
-            duration = (long)msg.duration; ;
+            duration = msg.duration;
 
             /** afficher la durée **/
             timer = new Timer(1000);

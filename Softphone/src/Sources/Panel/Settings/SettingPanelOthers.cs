@@ -172,7 +172,7 @@ namespace Softphone.Sources.Panel.Settings
             {
                 if (!f.Name.Equals(f.Name.Replace(".wav", "")))
                 { 
-                    list_combo_all_ringing.Add(f.Name.Replace(".wav", "")); ; 
+                    list_combo_all_ringing.Add(f.Name.Replace(".wav", ""));
                 }
             }
 
